@@ -97,15 +97,14 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
                             // Raw count from 2 bytes, little-endian on x86; bufStatus[1] == 4
                             // gives 0.01 steps, otherwise 0.1, e.g. raw 1250 becomes 12.50 or
                             // 125.0 kg.
-                            decimal weight = BitConverter.ToInt16(bufSign, 0);
+                            decimal weight = BitConverter.ToInt16(bufSign, 0) & 0x7FFF;
                             if (bufStatus[1] == 0x04)
                                 weight *= (decimal)0.01;
                             else
                                 weight *= (decimal)0.1;
 
-                            // Bit 15 of the weight word marks a negative value; it is also the
-                            // sign bit of Int16, so a negative raw value is already negative
-                            // before this flip.
+                            // Bit 15 of the weight word marks a negative value; the other 15
+                            // bits hold the magnitude.
                             if (GetBiteValue(bufSign, 15))
                                 weight *= -1;
 

@@ -1,14 +1,14 @@
 #!/usr/bin/env bash
-# Builds every part and runs the tests under Mono.
+# Builds every part and runs the tests under Mono on the stand-in device (stubs/device).
 #   bash build.sh test    build, then run all tests (fails when any fails)
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
 
 install_prerequisites() {
-  if ! command -v mono >/dev/null || ! command -v mcs >/dev/null; then
+  if ! command -v mono >/dev/null || ! command -v mcs >/dev/null || ! command -v gcc >/dev/null; then
     apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-runtime mono-devel >/dev/null
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-runtime mono-devel gcc >/dev/null
   fi
 }
 
@@ -20,7 +20,7 @@ run_tests() {
   local nuget
   nuget=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
   local log=/tmp/xunit-run.log status=0
-  mono "$nuget/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
+  PRIVATE_HOME=1 stubs/device/run.sh mono "$nuget/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
     "$ROOT/tests/bin/Debug/net48/Tests.dll" -noappdomain -parallel none 2>&1 | tee "$log" || status=$?
   # the plain closing line: N passed, N failed
   awk '/Total:/ { gsub(",", ""); t=$3; e=$5; f=$7; s=$9; printf "tests: %d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s }' "$log"
@@ -28,7 +28,7 @@ run_tests() {
 }
 
 case "${1:-test}" in
-  test) install_prerequisites; build; run_tests ;;
+  test) install_prerequisites; bash stubs/device/setup.sh; build; run_tests ;;
   build) install_prerequisites; build ;;
   *) echo "usage: bash build.sh test|build" >&2; exit 2 ;;
 esac

@@ -32,7 +32,7 @@ namespace JalteTo.Intermec.Scanner
 
                 if (m_device != null)
                 {
-                    BSLogs.Logger.Trace($"{nameof(ExternalKeyboardDataReceiver)}: Unsubscribing from the device {m_device}");
+                    JalteTo.Logs.Logger.Trace($"{nameof(ExternalKeyboardDataReceiver)}: Unsubscribing from the device {m_device}");
                     foreach (var keyboard in m_keyboards)
                     {
                         // This removes the same handlers that were attached, provided
@@ -48,7 +48,7 @@ namespace JalteTo.Intermec.Scanner
 
                 if (m_device != null)
                 {
-                    BSLogs.Logger.Trace($"{nameof(ExternalKeyboardDataReceiver)}: Subscribing to the device {m_device}");
+                    JalteTo.Logs.Logger.Trace($"{nameof(ExternalKeyboardDataReceiver)}: Subscribing to the device {m_device}");
                     foreach (var port in m_device.Ports)
                     {
                         var newKeyboard = new ExternalKeyboard(port);
@@ -68,7 +68,7 @@ namespace JalteTo.Intermec.Scanner
         /// </summary>
         public void Stop()
         {
-            BSLogs.Logger.Trace("ExternalKeyboardDataReceiver is stopping. Device is " + (m_device?.ToString() ?? "null"));
+            JalteTo.Logs.Logger.Trace("ExternalKeyboardDataReceiver is stopping. Device is " + (m_device?.ToString() ?? "null"));
             foreach (var keyboard in m_keyboards)
             {
                 keyboard.ExternalKeyEvent -= KeyPressedEvent;

@@ -38,7 +38,7 @@ namespace JalteTo.Intermec.Scanner
 
         public ExternalKeyboardKey(byte readedByte)
         {
-
+            KeyChar = readedByte;
         }
     }
 }

@@ -1,4 +1,4 @@
-using BSLogs;
+using JalteTo.Logs;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;

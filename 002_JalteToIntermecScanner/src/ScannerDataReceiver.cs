@@ -31,7 +31,7 @@ namespace JalteTo.Intermec.Scanner
                 
                 if (m_device != null)
                 {
-                    BSLogs.Logger.Trace($"{nameof(ScannerDataReceiver)}: Unsubscribing from the device {m_device}");
+                    JalteTo.Logs.Logger.Trace($"{nameof(ScannerDataReceiver)}: Unsubscribing from the device {m_device}");
                     foreach (var scan in m_scanners)
                     {
                         scan.Scanned -= Scanned;
@@ -45,7 +45,7 @@ namespace JalteTo.Intermec.Scanner
 
                 if (m_device != null)
                 {
-                    BSLogs.Logger.Trace($"{nameof(ScannerDataReceiver)}: Subscribing to the device {m_device}");
+                    JalteTo.Logs.Logger.Trace($"{nameof(ScannerDataReceiver)}: Subscribing to the device {m_device}");
                     foreach (var port in m_device.Ports)
                     {
                         var newScanner = new Scanner(port);
@@ -64,7 +64,7 @@ namespace JalteTo.Intermec.Scanner
         /// </summary>
         public void Stop()
         {
-            BSLogs.Logger.Trace("ScannerDataReceiver is stopping. Device is " + (m_device?.ToString() ?? "null"));
+            JalteTo.Logs.Logger.Trace("ScannerDataReceiver is stopping. Device is " + (m_device?.ToString() ?? "null"));
             foreach (var scan in m_scanners)
             {
                 scan.Scanned -= Scanned;

@@ -22,7 +22,7 @@ namespace JalteTo.Intermec.Gui {
 
             // Only PCPD and PM42 get an adapter; any other model throws, and no keyboard is
             // hooked.
-            if ( PrinterInfo.PrinterModel == PrinterModels.PCPD ) {
+            if ( PrinterInfo.PrinterModel == PrinterModels.PC_PD ) {
                 mS_deviceAdapter = new PCPDDeviceAdapter();
             } else if ( PrinterInfo.PrinterModel == PrinterModels.PM42 ) {
                 mS_deviceAdapter = new PM42DeviceAdapter();

@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using BSLogs;
+using JalteTo.Logs;
 
 namespace JalteTo.Intermec.Gui {
     public class ReportProgressEventArgs : EventArgs {

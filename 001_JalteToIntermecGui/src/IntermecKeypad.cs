@@ -30,7 +30,7 @@ namespace JalteTo.Intermec.Gui
         {
             if (_keypadThreadExitRequested)
             {
-                BSLogs.Logger.Trace("IntermecKeypad stopping main loop");
+                JalteTo.Logs.Logger.Trace("IntermecKeypad stopping main loop");
                 NativeMethods.idlUIStopMainLoop();
                 return 0;
             }
@@ -42,9 +42,9 @@ namespace JalteTo.Intermec.Gui
             NativeMethods.TimerCallback cb = TimerCallback;
             int timerId = NativeMethods.idlUIRegisterCallbackTimer(1 * 1000, cb);
             {
-                BSLogs.Logger.Trace("IntermecKeypad starting main loop");
+                JalteTo.Logs.Logger.Trace("IntermecKeypad starting main loop");
                 NativeMethods.idlUIMainLoop();
-                BSLogs.Logger.Trace("IntermecKeypad main loop stopped");
+                JalteTo.Logs.Logger.Trace("IntermecKeypad main loop stopped");
             }
             NativeMethods.idlUIUnregisterCallbackTimer(timerId);
             cb = null;
@@ -57,8 +57,9 @@ namespace JalteTo.Intermec.Gui
         public IntermecKeypad()
         {
             int status = NativeMethods.idlInitUIKeypad();
-            BSLogs.Logger.Trace($"{nameof(IntermecKeypad)} init status {status}");
+            JalteTo.Logs.Logger.Trace($"{nameof(IntermecKeypad)} init status {status}");
 
+            _keypadThreadExitRequested = false;
             buttonCallback = BackendEvent;
             NativeMethods.idlUIRegisterCallbackButton(buttonCallback);
 
@@ -82,7 +83,7 @@ namespace JalteTo.Intermec.Gui
         {
             if (!disposed)
             {
-                BSLogs.Logger.Trace("Disposing IntermecKeypad");
+                JalteTo.Logs.Logger.Trace("Disposing IntermecKeypad");
                 _keypadThreadExitRequested = true;
                 // Waits for the main loop to stop at the next timer tick, so the button callback
                 // and keypad library are torn down only after the loop has exited.
@@ -94,7 +95,7 @@ namespace JalteTo.Intermec.Gui
 
                 buttonCallback = null;
 
-                BSLogs.Logger.Trace("IntermecKeypad has been disposed");
+                JalteTo.Logs.Logger.Trace("IntermecKeypad has been disposed");
             }
 
             disposed = true;
@@ -106,7 +107,7 @@ namespace JalteTo.Intermec.Gui
             // Codes missing from Keyboard.EventsMap are logged, and no event is raised for them.
             if (keyEvent == null)
             {
-                BSLogs.Logger.Warning($"{nameof(IntermecKeypad)} uknown key code {keycode}");
+                JalteTo.Logs.Logger.Warning($"{nameof(IntermecKeypad)} uknown key code {keycode}");
             }
             else
             {

@@ -2,12 +2,10 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using BSLogs;
+using JalteTo.Logs;
 using JalteTo.Intermec.Gui.Events;
 
 namespace JalteTo.Intermec.Gui {
-    public delegate void OnKeyEventDelegate( KeyEvent evt );
-
     public class Keyboard : IKeyboard, IDisposable {
 
         public event OnKeyEventDelegate OnKeyEvent;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using BSLogs;
+using JalteTo.Logs;
 
 namespace JalteTo.Intermec.Gui
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using BSLogs;
+using JalteTo.Logs;
 
 namespace JalteTo.Intermec.Gui.Adapters
 {
@@ -52,7 +52,7 @@ namespace JalteTo.Intermec.Gui.Adapters
             
 
             var output = process.StandardOutput.ReadToEnd();
-            Logger.Trace("\r\n" + output);
+            Logger.Trace("\r\n{0}", output);
 
             // Only the first line containing the fingerprint binary path counts.
             var fpRow = output.Split('\n').FirstOrDefault(x => x.Contains("/system/usr/bin/fp"));

@@ -2,7 +2,7 @@ using JalteTo.Intermec.Gui.Events;
 using JalteTo.Intermec.Gui.Surface;
 using System;
 using System.Threading;
-using BSLogs;
+using JalteTo.Logs;
 using System.Runtime.InteropServices;
 using System.IO;
 
@@ -31,16 +31,16 @@ namespace JalteTo.Intermec.Gui.Adapters
             }
 
             /// <summary>
-            /// Source must hold 240 rows; each row reads 106 groups of 12 bytes plus one group of
-            /// 8, 1280 bytes in all.
+            /// Source holds the 234 rows of the screen; each row reads 106 groups of 12 bytes plus
+            /// one group of 8, 1280 bytes in all.
             /// </summary>
             public unsafe void Tranform(IntPtr source)
             {
                 var pOut = (byte*)m_outBuf.ToPointer();
                 var pSource = (byte*)source.ToPointer();
             
-                // Writes 240 rows of 480 output pixels, 1920 bytes per row.
-                for (var i = 0; i < 120 * 2; ++i)
+                // Writes 234 rows of 480 output pixels, 1920 bytes per row.
+                for (var i = 0; i < 234; ++i)
                 {
                     var pLine = pOut;
                     var pNextLine = pOut + 4 * 4;

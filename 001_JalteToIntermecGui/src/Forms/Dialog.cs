@@ -4,7 +4,7 @@ using JalteTo.Intermec.Gui.Controls;
 using JalteTo.Intermec.Gui.Events;
 using JalteTo.Intermec.Gui.Primitives;
 using JalteTo.Intermec.Gui.Utils;
-using BSLogs;
+using JalteTo.Logs;
 
 namespace JalteTo.Intermec.Gui.Forms
 {

@@ -1,7 +1,7 @@
 using JalteTo.Intermec.Gui.Controls;
 using JalteTo.Intermec.Gui.Events;
 using JalteTo.Intermec.Gui.Primitives;
-using BSLogs;
+using JalteTo.Logs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -33,7 +33,7 @@ namespace JalteTo.Intermec.Gui.Forms
                 // Only the single key byte is decoded as ASCII, so each external key maps to one
                 // character string like a button label.
                 var text = System.Text.Encoding.ASCII.GetString(new byte[] { keyboardEvent.Key });
-                BSLogs.Logger.Trace("IPAddressInputForm key pressed: " + text);
+                JalteTo.Logs.Logger.Trace("IPAddressInputForm key pressed: " + text);
 
                 ButtonClickProc(text);
             }

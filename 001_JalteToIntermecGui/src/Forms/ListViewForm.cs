@@ -271,10 +271,10 @@ namespace JalteTo.Intermec.Gui.Forms
                 m_handlerRectangle.Color = Color.Green;
                 m_scrollBarSelected = true;
             }
-            else if (keyUpEvent?.Key == Keys.Ctrl)
+            else if (keyUpEvent?.Key == Keys.BlueButton)
             {
                 m_keyUpPressed = m_keyDownPressed = false;
-                // Ctrl confirms the current item; it assumes a selection exists.
+                // OK confirms the current item; it assumes a selection exists.
                 var currentItem = m_items[m_selectedObjectIdx];
                 // If the subclass handles the click and returns true, the form stays open and the
                 // item's text is refreshed from its data.
@@ -282,7 +282,7 @@ namespace JalteTo.Intermec.Gui.Forms
                 {
                     currentItem.Text = currentItem.Data.ToString();
 
-                    BSLogs.Logger.Trace("new list view item text " + currentItem.Text);
+                    JalteTo.Logs.Logger.Trace("new list view item text " + currentItem.Text);
 
                     Invalidate();
                 }

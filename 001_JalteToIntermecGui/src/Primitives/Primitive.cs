@@ -1,5 +1,5 @@
 using System;
-using BSLogs;
+using JalteTo.Logs;
 
 namespace JalteTo.Intermec.Gui.Primitives
 {

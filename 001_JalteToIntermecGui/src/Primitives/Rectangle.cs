@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using BSLogs;
+using JalteTo.Logs;
 
 namespace JalteTo.Intermec.Gui.Primitives
 {

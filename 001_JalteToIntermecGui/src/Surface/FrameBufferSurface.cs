@@ -1,5 +1,5 @@
 using System;
-using BSLogs;
+using JalteTo.Logs;
 using JalteTo.Intermec.Gui.Adapters;
 
 namespace JalteTo.Intermec.Gui.Surface

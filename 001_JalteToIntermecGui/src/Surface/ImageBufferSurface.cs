@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using BSLogs;
+using JalteTo.Logs;
 using JalteTo.Intermec.Gui.Adapters;
 
 namespace JalteTo.Intermec.Gui.Surface

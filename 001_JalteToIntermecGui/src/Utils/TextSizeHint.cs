@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using BSLogs;
+using JalteTo.Logs;
 
 namespace JalteTo.Intermec.Gui.Utils
 {

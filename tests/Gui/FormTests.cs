@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using JalteTo.Intermec.Gui;
+using JalteTo.Intermec.Gui.Controls;
+using JalteTo.Intermec.Gui.Events;
+using JalteTo.Intermec.Gui.Forms;
+using Xunit;
+using static Tests.Gui.GuiHost;
+
+namespace Tests.Gui
+{
+    public class FormTests
+    {
+        /// <summary>
+        /// Row 1: A, B; row 2: C over both columns; row 3: D and a label.
+        /// </summary>
+        private class GridForm : Form
+        {
+            public Button A, B, C, D;
+            public readonly List<string> Clicks = new List<string>();
+
+            public GridForm()
+            {
+                Caption = "GRID";
+            }
+
+            protected override void BuildLayout(FormLayoutBuilder builder)
+            {
+                A = builder.AddButton(1, 1, 1);
+                B = builder.AddButton(1, 2, 1);
+                C = builder.AddButton(2, 1, 2);
+                D = builder.AddButton(3, 1, 1);
+                builder.AddLabel(3, 2, 1).Text = "LABEL";
+                foreach (var button in new[] { A, B, C, D })
+                {
+                    button.Text = "BUTTON " + Clicks.Count;
+                    var name = button.Text;
+                    button.Click += (s, e) => Clicks.Add(name);
+                    Clicks.Add(name);
+                }
+                Clicks.Clear();
+            }
+        }
+
+        private static void PressOnDevice(string codes)
+        {
+            using (var buttons = new FileStream("/dev/buttons", FileMode.Open, FileAccess.Write))
+            {
+                var bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(codes);
+                buttons.Write(bytes, 0, bytes.Length);
+            }
+        }
+
+        [Fact]
+        public void GridLayoutFocusMovesAndClicksByDeviceKeys()
+        {
+            Run(() => new GridForm(), form =>
+            {
+                WaitForScreen("GRID");
+                foreach (var text in new[] { "BUTTON 0", "BUTTON 1", "BUTTON 2", "BUTTON 3", "LABEL" })
+                    WaitForScreen(text);
+                // 320 wide in two columns; rows of (234 - 35) / 5 under the header
+                Assert.Equal(new Point(5, 40), form.A.Location);
+                Assert.Equal(new Size(155, 34), form.A.Size);
+                Assert.Equal(new Point(165, 40), form.B.Location);
+                Assert.Equal(new Size(315, 34), form.C.Size);
+                Assert.Equal(new Point(5, 118), form.D.Location);
+                WaitFocused(form.A);
+
+                PressOnDevice("\x8e\x0e"); // Right
+                WaitFocused(form.B);
+                Assert.False(form.A.Focused);
+                PressOnDevice("\x90\x10"); // Down: C spans column 2
+                WaitFocused(form.C);
+                PressOnDevice("\x90\x10"); // Down
+                WaitFocused(form.D);
+                WaitFocused(form, "BUTTON 3");
+                PressOnDevice("\x8f\x0f\x8f\x0f\x8d\x0d"); // Up, Up, Left
+                WaitFocused(form.A);
+                PressOnDevice("\x8e\x0e\x8a\x0a"); // Right, OK
+                Assert.True(WaitUntil(() => form.Clicks.Count == 1));
+                Assert.Equal("BUTTON 1", form.Clicks[0]);
+                PressOnDevice("\x89\x09"); // Back
+            });
+        }
+
+        [Fact]
+        public void ClosingCanBeRefused()
+        {
+            var allow = false;
+            Run(() => new RefusingForm(() => allow), form =>
+            {
+                WaitForScreen("REFUSING");
+                Press(Keys.Back);
+                Thread.Sleep(300);
+                Assert.NotNull(form.EventLoop);
+                allow = true;
+                Press(Keys.Back);
+            });
+        }
+
+        private class RefusingForm : Form
+        {
+            private readonly System.Func<bool> m_allow;
+
+            public RefusingForm(System.Func<bool> allow)
+            {
+                m_allow = allow;
+                Caption = "REFUSING";
+            }
+
+            protected override void BuildLayout(FormLayoutBuilder builder)
+            {
+                builder.AddButton(1, 1, 1).Text = "X";
+            }
+
+            protected override bool OnClosing()
+            {
+                return m_allow();
+            }
+        }
+    }
+}

@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Builds every part and runs the tests under Mono on the stand-in device (stubs/device).
 #   bash build.sh test    build, then run all tests (fails when any fails)
+#   bash build.sh start   build, then start the program on the stand-in device
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -30,5 +31,7 @@ run_tests() {
 case "${1:-test}" in
   test) install_prerequisites; bash stubs/device/setup.sh; build; run_tests ;;
   build) install_prerequisites; build ;;
-  *) echo "usage: bash build.sh test|build" >&2; exit 2 ;;
+  start) install_prerequisites; bash stubs/device/setup.sh; build
+    exec stubs/device/run.sh mono 005_SimplePackingPrinter/bin/Debug/net48/SimplePackingPrinter.exe ;;
+  *) echo "usage: bash build.sh test|build|start" >&2; exit 2 ;;
 esac

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
+using Common;
 using JalteTo.Intermec.Gui.Controls;
 using JalteTo.Intermec.Gui.Forms;
 using JalteTo.Intermec.Gui.Events;

@@ -157,6 +157,12 @@ namespace Tests.Gui
             return found;
         }
 
+        /// <summary>Waits until no screen line's text contains the given text.</summary>
+        public static void WaitGone(string text)
+        {
+            Assert.True(WaitUntil(() => !ScreenLines().Any(l => TextOf(l).Contains(text))), "screen still shows \"" + text + "\"");
+        }
+
         public static bool WaitUntil(Func<bool> condition, int timeoutMs = 5000)
         {
             return SpinWait.SpinUntil(() =>
@@ -176,8 +182,7 @@ namespace Tests.Gui
 
         public static void WaitFocused(Form form, string text)
         {
-            WaitUntil(() => FocusedLine(text) != null);
-            Assert.NotNull(FocusedLine(text));
+            Assert.True(WaitUntil(() => FocusedLine(text) != null), "\"" + text + "\" never got the focus:\n" + string.Join("\n", ScreenLines()));
         }
 
         /// <summary>A focused button's text is white on green.</summary>

@@ -18,11 +18,9 @@ namespace Intermec.Printer
 
         public Drawing(int width, int height)
         {
-            Width = width;
             Height = height;
         }
 
-        public int Width { get; private set; }
         public int Height { get; private set; }
         public bool PartialRendering { get; set; }
         public List<Base> DrawingObjects { get; } = new List<Base>();

@@ -12,9 +12,7 @@ namespace Intermec.Printer
     {
         OKAY,
         PARTIAL_GO,
-        ERROR,
-        OUT_OF_MEDIA,
-        HEAD_LIFTED
+        OUT_OF_MEDIA
     }
 
     public struct Point

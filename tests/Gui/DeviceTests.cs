@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using JalteTo.Intermec.Gui;
 using JalteTo.Intermec.Gui.Events;
@@ -15,11 +14,7 @@ namespace Tests.Gui
     {
         private static void PressOnDevice(string codes)
         {
-            using (var buttons = new FileStream("/dev/buttons", FileMode.Open, FileAccess.Write))
-            {
-                var bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(codes);
-                buttons.Write(bytes, 0, bytes.Length);
-            }
+            Scanner.ScannerTests.Send("/dev/buttons", codes);
         }
 
         private static List<string> Collect(IKeyboard keyboard)

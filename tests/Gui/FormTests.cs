@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using JalteTo.Intermec.Gui;
 using JalteTo.Intermec.Gui.Controls;
@@ -47,11 +45,7 @@ namespace Tests.Gui
 
         private static void PressOnDevice(string codes)
         {
-            using (var buttons = new FileStream("/dev/buttons", FileMode.Open, FileAccess.Write))
-            {
-                var bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(codes);
-                buttons.Write(bytes, 0, bytes.Length);
-            }
+            Scanner.ScannerTests.Send("/dev/buttons", codes);
         }
 
         [Fact]

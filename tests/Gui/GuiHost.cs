@@ -93,16 +93,6 @@ namespace Tests.Gui
                 throw new Exception("driver failed", failure);
         }
 
-        /// <summary>Runs the action on the main thread, in the innermost loop, and waits for it to return.</summary>
-        public static void Do(Action action, int timeoutMs = 10000)
-        {
-            var evt = new ActionEvent(action);
-            Application.PostEvent(evt);
-            Assert.True(evt.Done.Wait(timeoutMs), "action did not return");
-            if (evt.Error != null)
-                throw new Exception("action failed", evt.Error);
-        }
-
         /// <summary>Starts the action on the main thread and returns at once; Done tells when it ends.</summary>
         public static ActionEvent Begin(Action action)
         {

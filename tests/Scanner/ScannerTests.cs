@@ -37,7 +37,7 @@ namespace Tests.Scanner
             {
                 foreach (var part in parts)
                 {
-                    var bytes = Encoding.ASCII.GetBytes(part);
+                    var bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(part);
                     fifo.Write(bytes, 0, bytes.Length);
                     fifo.Flush();
                     Thread.Sleep(150);

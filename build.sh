@@ -21,7 +21,8 @@ run_tests() {
   local nuget
   nuget=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
   local log=/tmp/xunit-run.log status=0
-  PRIVATE_HOME=1 stubs/device/run.sh mono "$nuget/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
+  # a hung test ends the run after 15 minutes instead of holding CI
+  PRIVATE_HOME=1 timeout 900 stubs/device/run.sh mono "$nuget/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
     "$ROOT/tests/bin/Debug/net48/Tests.dll" -noappdomain -parallel none 2>&1 | tee "$log" || status=$?
   # the plain closing line: N passed, N failed
   awk '/Total:/ { gsub(",", ""); t=$3; e=$5; f=$7; s=$9; printf "tests: %d passed, %d failed, %d skipped\n", t-e-f-s, e+f, s }' "$log"

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using JalteTo.Intermec.Gui;
 using JalteTo.Intermec.Gui.Events;
 using Xunit;
@@ -127,6 +129,28 @@ namespace Tests.Gui
                     deviceAdapter.Dispose();
                 }
             });
+        }
+
+        [Fact]
+        public void InitReturnsWhenTheProcessListIsLongerThanAPipeHolds()
+        {
+            // a process whose command line alone passes the 64 KiB pipe buffer that ps writes into
+            using (var longLine = Process.Start(new ProcessStartInfo("bash", "-c read " + new string('x', 100000)) { UseShellExecute = false, RedirectStandardInput = true }))
+            {
+                try
+                {
+                    var init = Task.Run(() =>
+                    {
+                        Application.Init();
+                        ((IDisposable)PrivateStatic("mS_deviceAdapter")).Dispose();
+                    });
+                    Assert.True(init.Wait(20000), "Init did not return");
+                }
+                finally
+                {
+                    longLine.Kill();
+                }
+            }
         }
 
         [Fact]

@@ -25,6 +25,7 @@ namespace JalteTo.Intermec.Gui.Adapters
 
             var pid = -1;
             Process process;
+            string output;
 
             try
             {
@@ -36,8 +37,9 @@ namespace JalteTo.Intermec.Gui.Adapters
                     RedirectStandardOutput = true
                 });
 
-                // Waits for exit before reading output, so a nonzero exit code is caught before
-                // parsing.
+                // Reads the output before waiting for exit, so a listing longer than the pipe
+                // buffer cannot block ps; a nonzero exit code is still caught before parsing.
+                output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
 
                 if (process.ExitCode != 0)
@@ -51,7 +53,6 @@ namespace JalteTo.Intermec.Gui.Adapters
             }
             
 
-            var output = process.StandardOutput.ReadToEnd();
             Logger.Trace("\r\n{0}", output);
 
             // Only the first line containing the fingerprint binary path counts.

@@ -85,20 +85,25 @@ namespace Tests.Gui
         public void ClosingCanBeRefused()
         {
             var allow = false;
-            Run(() => new RefusingForm(() => allow), form =>
+            RefusingForm refusing = null;
+            Run(() => refusing = new RefusingForm(() => allow), form =>
             {
                 WaitForScreen("REFUSING");
                 Press(Keys.Back);
+                Assert.True(WaitUntil(() => form.Asked == 1));
                 Thread.Sleep(300);
-                Assert.NotNull(form.EventLoop);
+                Assert.False(form.Closed);
                 allow = true;
                 Press(Keys.Back);
             });
+            Assert.True(refusing.Closed);
         }
 
         private class RefusingForm : Form
         {
             private readonly System.Func<bool> m_allow;
+            public int Asked;
+            public bool Closed;
 
             public RefusingForm(System.Func<bool> allow)
             {
@@ -113,7 +118,13 @@ namespace Tests.Gui
 
             protected override bool OnClosing()
             {
+                Asked++;
                 return m_allow();
+            }
+
+            protected override void OnClosed()
+            {
+                Closed = true;
             }
         }
     }

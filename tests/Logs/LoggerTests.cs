@@ -107,7 +107,6 @@ namespace Tests.Logs
                 Assert.EndsWith(string.Format("[TRACE] [Thd {0}] >>> scope-a", Thread.CurrentThread.ManagedThreadId), CollectingLogger.First.Last("scope-a"));
             }
             Assert.EndsWith("<<< scope-a", CollectingLogger.First.Last("scope-a"));
-            using (Logger.InScope()) { }
         }
 
         [Fact]

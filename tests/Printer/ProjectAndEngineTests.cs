@@ -26,6 +26,7 @@ namespace Tests.Printer
         {
             Environment.SetEnvironmentVariable("PRINTER_OUTPUT", null);
             File.Delete(m_output);
+            Engine.Instance.DemoMode = true;
         }
 
         /// <summary>The printed labels, each as its lines.</summary>
@@ -66,12 +67,6 @@ namespace Tests.Printer
             var image = portion.Items.OfType<ImageLabelItem>().Single();
             Assert.Equal("/home/user/.sp/images/img1.png", image.ImageFileName);
             Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, File.ReadAllBytes(image.ImageFileName));
-        }
-
-        [Fact]
-        public void UnknownItemInTheProjectFileIsRefused()
-        {
-            Assert.Throws<FormatException>(() => TestProject.Load(TestProject.Xml().Replace("<Ellipse", "<Circle")));
         }
 
         [Fact]

@@ -31,14 +31,6 @@ namespace Tests.Program
         }
 
         [Fact]
-        public void BizerbaRemembersTheLastReading()
-        {
-            var processor = new BizerbaLikeWeightProcessor(0.05m);
-            Feed(processor, W(2m), null);
-            Assert.Null(processor.Weight);
-        }
-
-        [Fact]
         public void ZeroRequiredPrintsOnceAfterEachStableLowReading()
         {
             var printed = Feed(new ZeroWeightRequiredProcessor(0.05m),

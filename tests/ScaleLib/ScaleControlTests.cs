@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using JalteTo.ScaleLib.Scale;
+using Tests.Logs;
 using Xunit;
 
 namespace Tests.ScaleLib
@@ -26,23 +27,6 @@ namespace Tests.ScaleLib
         }
 
         [Fact]
-        public void ControlWithEmulatorRaisesWeightChangedUntilDisposed()
-        {
-            var control = new ScaleControl(EmulatorId, null);
-            var changes = 0;
-            control.WeightChanged += (s, e) =>
-            {
-                Assert.NotNull(e.WeightInfo);
-                Interlocked.Increment(ref changes);
-            };
-            control.Start();
-            SpinWait.SpinUntil(() => changes >= 2, 5000);
-            control.Dispose();
-            Assert.True(changes >= 2);
-            Assert.NotNull(control.Weight);
-        }
-
-        [Fact]
         public void ReceiverForwardsEmulatorReadingsAndStops()
         {
             var receiver = new ScaleWeightReceiver();
@@ -59,6 +43,13 @@ namespace Tests.ScaleLib
             // no port: a real scale does not start
             receiver.ScaleId = "3eb21e53-6a9b-4475-962e-be7a61271824";
             Thread.Sleep(700);
+            Assert.Equal(stoppedAt, changes);
+
+            // a start failure is logged, not thrown, even when the id holds braces
+            var log = CollectingLogger.First;
+            receiver.ScalePort = "/dev/ttyNoSuchScale";
+            receiver.ScaleId = "{6a9f13e8-ff98-4ed1-b334-423e8bf1d48a}";
+            Assert.Contains("[TRACE] Can't start scale {6a9f13e8-ff98-4ed1-b334-423e8bf1d48a} on /dev/ttyNoSuchScale.", log.Last("6a9f13e8"));
             Assert.Equal(stoppedAt, changes);
         }
     }

@@ -215,6 +215,8 @@ namespace Tests.ScaleLib
                 AssertReading(WaitFor(scale, w => w != null), 0.1m, WeightUnit.g, StableState.Stable, WeightType.Net);
                 reply = Bin(0x10, 4, 0xE8, 0x03, 0x80);
                 AssertReading(WaitFor(scale, w => w != null && w.Weight != 0.1m), -10m, WeightUnit.g, StableState.Unstable, WeightType.Gross);
+                reply = Bin(0x80, 0, 0x40, 0x9C, 0x00); // magnitude 40000 is unsigned
+                AssertReading(WaitFor(scale, w => w != null && w.Weight != -10m), 40m, WeightUnit.g, StableState.Stable, WeightType.Net);
                 reply = null; // a silent scale
                 WaitFor(scale, w => w == null);
             }

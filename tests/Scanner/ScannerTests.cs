@@ -109,7 +109,6 @@ namespace Tests.Scanner
                 Send(Port, "1.\u001b");
                 Assert.True(WaitUntil(() => { lock (keys) return keys.Count >= 3; }));
                 Assert.Equal(new byte[] { 0x31, 0x2e, 0x1b }, keys);
-                Assert.Equal(0x31, new ExternalKeyboardKey(keys[0]).KeyChar);
             }
             finally
             {

@@ -79,7 +79,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.MassaK
                 
                 // Worked example: bytes 2-3 = 0xE8 0x03 give 1000; with factor byte 1 this becomes
                 // 100.0, and then 0.1 after /1000.
-                decimal nWeight = BitConverter.ToInt16(nArr, 2);
+                decimal nWeight = BitConverter.ToUInt16(nArr, 2);
                 if ((nArr[4] & 0x80) == 0x80) nWeight *= -1;
                 
                 switch(nArr[1]) {

@@ -26,7 +26,8 @@ echo "${PRINTER_FIRMWARE:-V10.17.0}" > /etc/version
 
 [ -p /dev/buttons ] || { rm -f /dev/buttons; mkfifo /dev/buttons; }
 pidfile=/run/device-buttons-holder.pid
-if ! { [ -f "$pidfile" ] && kill -0 "$(cat "$pidfile")" 2>/dev/null; }; then
+# /run outlives a reboot and /dev does not: a pid counts only while it holds this /dev/buttons
+if [ "$(readlink "/proc/$(cat "$pidfile" 2>/dev/null)/fd/3" 2>/dev/null)" != /dev/buttons ]; then
   setsid bash -c 'exec 3<>/dev/buttons; exec sleep infinity' </dev/null >/dev/null 2>&1 &
   echo $! > "$pidfile"
 fi

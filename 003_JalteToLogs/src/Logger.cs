@@ -133,6 +133,11 @@ namespace JalteTo.Logs
         }
 
 
+        public static void Trace(string msg)
+        {
+            Message(MessageType.Trace, msg);
+        }
+
         public static void Trace(string format, params object[] args)
         {
             Message(MessageType.Trace, String.Format(format, args));

@@ -156,17 +156,18 @@ namespace JalteTo.Intermec.Scanner
                         break;
                     }
 
-                    // Reads even after a timeout. When pollRet is 0, a result below 1 just means
-                    // there was no data.
+                    // A timeout has no data to read; a read on a device opened blocking would wait
+                    // for data and leave m_exit unchecked.
+                    if (pollRet == 0)
+                    {
+                        continue;
+                    }
+
                     var readed = read(fd, arr, arr.Length);
                     if (readed < 1)
                     {
                         // A result below 1 after poll reported readiness is treated as end of
                         // stream or an error, and the thread ends.
-                        if (pollRet == 0)
-                        {
-                            continue;
-                        }
                         Logger.Trace(string.Format("read from device return {0}. Exiting from thread", readed));
                         break;
                     }

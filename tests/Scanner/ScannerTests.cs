@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using JalteTo.Intermec.Scanner;
 using Xunit;
 
@@ -45,12 +44,13 @@ namespace Tests.Scanner
             }
         }
 
-        /// <summary>A port reader leaves its blocking read only when a byte comes, so one is sent while it stops.</summary>
+        /// <summary>A port reader on an idle scanner stops within about one 500 ms poll.</summary>
         private static void StopReading(Action stop)
         {
-            var nudge = Task.Run(() => { Thread.Sleep(700); Send(Port, "\n"); });
+            Thread.Sleep(700); // past a poll that timed out
+            var watch = System.Diagnostics.Stopwatch.StartNew();
             stop();
-            nudge.Wait();
+            Assert.True(watch.ElapsedMilliseconds < 2000, "stopping took " + watch.ElapsedMilliseconds + " ms");
         }
 
         private static bool WaitUntil(Func<bool> condition)

@@ -9,7 +9,9 @@ namespace Tests.ScaleLib
     /// <summary>
     /// A serial line as a scale plugin sees it: each write is handed to Answer, whose bytes are read
     /// back; with nothing queued, Idle may give bytes (a scale that sends on its own), else a read
-    /// waits ReadTimeout and throws TimeoutException. After Dispose reads give end of stream.
+    /// waits ReadTimeout (at most ReadTimeoutCap) and throws TimeoutException. After Dispose, or
+    /// once AtEnd is set and the queue is read, reads give end of stream; a set ReadFailure is
+    /// thrown by every read (a failing port).
     /// </summary>
     public class ScriptedStream : Stream
     {
@@ -19,6 +21,9 @@ namespace Tests.ScaleLib
         public Func<byte[], string> Answer = request => null;
         public Func<string> Idle = () => null;
         public readonly List<byte> Written = new List<byte>();
+        public volatile bool AtEnd;
+        public volatile Exception ReadFailure;
+        public int ReadTimeoutCap = int.MaxValue;
 
         public static byte[] Latin(string text)
         {
@@ -36,12 +41,13 @@ namespace Tests.ScaleLib
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            var deadline = DateTime.UtcNow.AddMilliseconds(ReadTimeout == Timeout.Infinite ? int.MaxValue / 2 : ReadTimeout);
+            var deadline = DateTime.UtcNow.AddMilliseconds(ReadTimeout == Timeout.Infinite ? int.MaxValue / 2 : Math.Min(ReadTimeout, ReadTimeoutCap));
             lock (m_input)
             {
                 while (true)
                 {
-                    if (m_disposed) return 0;
+                    if (ReadFailure != null) throw ReadFailure;
+                    if (m_disposed || m_input.Count == 0 && AtEnd) return 0;
                     if (m_input.Count == 0) Enqueue(Idle());
                     if (m_input.Count > 0) break;
                     var left = deadline - DateTime.UtcNow;

@@ -14,7 +14,7 @@ namespace JalteTo.ScaleLib.Scale
         private static List<IScale> mS_scales;
 
         /// <summary>
-        /// The first call builds and caches the list; later calls return a copy so callers cannot
+        /// The first call builds and caches the list; every call returns a copy so callers cannot
         /// change the cache. Not synchronized: concurrent first calls can build it twice.
         /// </summary>
         public static List<IScale> Enumerate()
@@ -34,7 +34,7 @@ namespace JalteTo.ScaleLib.Scale
                 }
             }
 
-            return mS_scales;
+            return new List<IScale>(mS_scales);
         }
 
         /// <summary>

@@ -30,8 +30,8 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
             byte[] bufSign = new byte[2];
             byte[] bufStatus = new byte[2];
 
-            // One WeightInfo is reused for the whole thread, and the same object is stored in
-            // m_weightInfo, so later cycles change it after it has been published.
+            // One WeightInfo is reused for the whole thread; a copy of it is published, so later
+            // cycles do not change a published reading.
             WeightInfo wi = new WeightInfo();
             wi.WeightUnit = WeightUnit.kg;
 
@@ -59,14 +59,19 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
 
                 try
                 {
-                    // The number of bytes read is not checked, so bufStatus may still hold the
-                    // previous reply.
-                    m_source.Read(bufStatus, 0, 2);
+                    // Both status bytes are read, however the reply is split.
+                    for (var n = 0; n < 2; )
+                    {
+                        var read = m_source.Read(bufStatus, n, 2 - n);
+                        if (read == 0)
+                            throw new EndOfStreamException();
+                        n += read;
+                    }
                 }
-                catch (TimeoutException)
+                catch (Exception x)
                 {
-                    // Весы не отвечают
-                    Logger.Error("Massa-K A4D plugin. Timeout");
+                    // Весы не отвечают, or the stream was closed or failed
+                    Logger.Error("Massa-K A4D plugin. " + x.Message);
                     lock (m_sync)
                     {
                         m_weightInfo = null;
@@ -114,7 +119,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
                             {
                                 lock (m_sync)
                                 {
-                                    m_weightInfo = wi;
+                                    m_weightInfo = (WeightInfo)wi.Clone();
                                 }
                             }
                             prevWeight = weight;
@@ -128,10 +133,10 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
                             }
                         }
                     }
-                    catch (TimeoutException)
+                    catch (Exception x)
                     {
-                        // Весы не отвечают
-                        Logger.Error("Massa-K A4D plugin. Timeout");
+                        // Весы не отвечают, or the stream was closed or failed
+                        Logger.Error("Massa-K A4D plugin. " + x.Message);
                         lock (m_sync)
                         {
                             m_weightInfo = null;
@@ -173,9 +178,9 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
                 // ждем пока поток закончит работу
                 try
                 {
-                    // The thread is aborted straight away if alive, without waiting for it to end
-                    // by itself.
-                    if (m_thread.IsAlive)
+                    // Up to 5 s for the thread to end by itself before Abort, so it never runs on
+                    // beside the next one.
+                    if (!m_thread.Join(5000))
                         m_thread.Abort();
                 }
                 catch (Exception x)

@@ -21,8 +21,8 @@ namespace JalteTo.ScaleLib.ScalePlugins.AP
         private WeightInfo m_weightInfo = null;
         private Thread m_thread = null;
         /// <summary>
-        /// Kept across polls to mark a reading Stable when the value repeats; it starts at 0, so a
-        /// first reading of 0 counts as repeated.
+        /// Kept across polls to mark an Unstable reading Stable when the value repeats; it starts at
+        /// 0, so a first reading of 0 counts as repeated.
         /// </summary>
         private decimal prevWeight = 0;
 
@@ -76,20 +76,26 @@ namespace JalteTo.ScaleLib.ScalePlugins.AP
                     m_source.BaseStream.Flush();
                     int readBytes = 0;
 
-                    // Read may return fewer bytes than asked, so it loops until all 15 are in;
-                    // with 0 bytes at end of stream this loop does not end.
+                    // Read may return fewer bytes than asked, so it loops until all 15 are in; 0
+                    // bytes means the stream has ended.
                     while (readBytes < buffer.Length)
                     {
-                        readBytes += m_source.BaseStream.Read(buffer, readBytes, buffer.Length - readBytes);
+                        var read = m_source.BaseStream.Read(buffer, readBytes, buffer.Length - readBytes);
+                        if (read == 0)
+                            throw new EndOfStreamException();
+                        readBytes += read;
                     }
 
                     rawText = Encoding.ASCII.GetString(buffer);
+                    // A record came, so the run of timeouts is over.
+                    timeoutCount = 0;
                 }
 
                 catch (TimeoutException)
                 {
-                    // Весы не отвечают
-                    if (++timeoutCount > 1000)
+                    // Весы не отвечают: after more than 100 timeouts in a row the reading is
+                    // cleared
+                    if (++timeoutCount > 100)
                     {
                         timeoutCount = 0;
                         Logger.Error(debugText.ToString());
@@ -165,7 +171,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.AP
                     wi.Weight = newWeight;
 
                     // если статус нестабилен, но показания весов не изменялись между опросами
-                    if (wi.Weight == prevWeight && wi.StableState != StableState.Stable)
+                    if (wi.Weight == prevWeight && wi.StableState == StableState.Unstable)
                     {
                         wi.StableState = StableState.Stable;
                     }

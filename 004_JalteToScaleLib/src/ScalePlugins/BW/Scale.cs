@@ -67,10 +67,15 @@ namespace JalteTo.ScaleLib.ScalePlugins.BW
                     break;
                 }
                 
-                // End of stream is taken as the scale being disconnected; the thread ends.
+                // End of stream is taken as the scale being disconnected; the thread ends and the
+                // last reading is cleared.
                 if (rawText == null)
                 {
                     // скорее всего весы отключились
+                    lock (m_sync)
+                    {
+                        m_weightInfo = null;
+                    }
                     return;
                 }
                 #endregion
@@ -137,7 +142,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.BW
                     decimal newWeight;
                     if (!decimal.TryParse(
                          stringDataWeight
-                        , System.Globalization.NumberStyles.AllowDecimalPoint, numberFormatInfo, out newWeight))
+                        , System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, numberFormatInfo, out newWeight))
                     {
                         // The logged slice is offset by one from the parsed slice.
                         Logger.Error(String.Format("Invalid weight \"{0}\"", rawText.Substring(8, 8)));

@@ -82,11 +82,15 @@ namespace JalteTo.ScaleLib.ScalePlugins.BW_Cont
                     break;
                 }
                 
-                // End of stream means the scale is gone; the thread exits without clearing the
-                // last reading.
+                // End of stream means the scale is gone; the thread exits and clears the last
+                // reading.
                 if (rawText == null)
                 {
                     // скорее всего весы отключились
+                    lock (m_sync)
+                    {
+                        m_weightInfo = null;
+                    }
                     return;
                 }
                 #endregion
@@ -148,13 +152,13 @@ namespace JalteTo.ScaleLib.ScalePlugins.BW_Cont
 
                     // Вес
                     decimal newWeight;
-                    // The sign is not accepted by AllowDecimalPoint, so a weight that carries a
-                    // minus sign fails to parse and clears the reading.
+                    // The weight field carries its own sign, so a negative net weight after taring
+                    // parses too.
                     String stringDataWeight = rawText.Substring(9, 8).Replace(" ", String.Empty);
                     System.Globalization.NumberFormatInfo numberFormatInfo = new System.Globalization.NumberFormatInfo() { NumberDecimalSeparator = "." };
                     if (!decimal.TryParse(
                          stringDataWeight
-                        , System.Globalization.NumberStyles.AllowDecimalPoint, numberFormatInfo, out newWeight))
+                        , System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, numberFormatInfo, out newWeight))
                     {
                         // The logged slice starts one character earlier than the parsed one.
                         Logger.Error(String.Format("Invalid weight \"{0}\"", rawText.Substring(8, 8)));

@@ -50,7 +50,11 @@ namespace JalteTo.ScaleLib.ScalePlugins.CI
                     break;
                 }
 
+                // End of stream: the scale is gone, and so is its reading.
                 if (nStr == null) {
+                    lock (m_sync) {
+                        m_weightInfo = null;
+                    }
                     return;
                 }
 
@@ -100,7 +104,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.CI
                 var nNumberFormatInfo = new NumberFormatInfo { NumberDecimalSeparator = "." };
                 
                 decimal nD;
-                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint, nNumberFormatInfo, out nD)) {
+                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, nNumberFormatInfo, out nD)) {
                     lock (m_sync) {
                         m_weightInfo = null;
                     }
@@ -151,7 +155,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.CI
                 m_terminating = true;
                 m_source.Dispose();
                 try {
-                    if (m_thread.IsAlive) {
+                    if (!m_thread.Join(5000)) {
                         m_thread.Abort();
                     }
                 }

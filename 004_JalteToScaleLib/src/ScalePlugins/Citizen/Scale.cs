@@ -89,6 +89,10 @@ namespace JalteTo.ScaleLib.ScalePlugins.Citizen
                 if (rawText == null)
                 {
                     // скорее всего весы отключились
+                    lock (m_sync)
+                    {
+                        m_weightInfo = null;
+                    }
                     break;
                 }
                 // A line arrived, so the run of consecutive timeouts is over.
@@ -210,7 +214,9 @@ namespace JalteTo.ScaleLib.ScalePlugins.Citizen
                 // ждем пока поток закончит работу
                 try
                 {
-                    if (m_thread.IsAlive)
+                    // Up to 5 s for the thread to end by itself before Abort, so it never runs on
+                    // beside the next one.
+                    if (!m_thread.Join(5000))
                         m_thread.Abort();
                 }
                 catch

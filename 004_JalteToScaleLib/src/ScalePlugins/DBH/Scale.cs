@@ -60,12 +60,18 @@ namespace JalteTo.ScaleLib.ScalePlugins.DBH
 
                     int nReadResult = 0;
                     // Loops until all 15 bytes arrive, since a serial Read can return fewer; a
-                    // timeout mid-frame restarts the whole exchange.
+                    // timeout mid-frame restarts the whole exchange, and 0 bytes means the stream
+                    // has ended.
                     while (nReadResult < nArr.Length) {
-                        nReadResult += m_source.BaseStream.Read(nArr, nReadResult, nArr.Length - nReadResult);
+                        var nRead = m_source.BaseStream.Read(nArr, nReadResult, nArr.Length - nReadResult);
+                        if (nRead == 0) {
+                            throw new EndOfStreamException();
+                        }
+                        nReadResult += nRead;
                     }
 
                     nStr = Encoding.ASCII.GetString(nArr);
+                    nTryCount = 0;
                 } catch (TimeoutException) {
                     // Timeouts are routine here. Only after more than 100 in a row is the log
                     // written and the reading cleared; until then the last reading stays.

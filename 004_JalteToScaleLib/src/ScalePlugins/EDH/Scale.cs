@@ -55,7 +55,11 @@ namespace JalteTo.ScaleLib.ScalePlugins.EDH
                     break;
                 }
 
+                // End of stream: the scale is gone, and so is its reading.
                 if (nStr == null) {
+                    lock (m_sync) {
+                        m_weightInfo = null;
+                    }
                     return;
                 }
 
@@ -101,14 +105,13 @@ namespace JalteTo.ScaleLib.ScalePlugins.EDH
                     continue;
                 }
                 
-                // Spaces are removed before parsing; AllowDecimalPoint has no sign, so a leading
-                // '-' fails the parse and clears the reading.
+                // Spaces are removed before parsing; a leading '-' gives a negative weight.
                 string nWeight = nStr.Substring(8, 7).Replace(" ", string.Empty);
                 // An explicit '.' separator keeps parsing independent of the machine culture.
                 var nNumberFormatInfo = new NumberFormatInfo { NumberDecimalSeparator = "." };
                 
                 decimal nD;
-                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint, nNumberFormatInfo, out nD)) {
+                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, nNumberFormatInfo, out nD)) {
                     lock (m_sync) {
                         m_weightInfo = null;
                     }
@@ -163,7 +166,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.EDH
                 m_terminating = true;
                 m_source.Dispose();
                 try {
-                    if (m_thread.IsAlive) {
+                    if (!m_thread.Join(5000)) {
                         m_thread.Abort();
                     }
                 }

@@ -43,8 +43,8 @@ namespace JalteTo.ScaleLib.ScalePlugins.MassaK
             Logger.Trace("Massa-K plugin. Thread started");
 
             var nArr = new byte[5];
-            // A single instance is reused and re-published each cycle, which is why GetWeightInfo
-            // clones under the lock.
+            // A single instance is reused each cycle and a copy of it is published, so a reader
+            // never sees it half updated.
             var nInfo = new WeightInfo();
             nInfo.WeightUnit = WeightUnit.g;
 
@@ -62,12 +62,26 @@ namespace JalteTo.ScaleLib.ScalePlugins.MassaK
                 
                 try
                 {
-                    // A single Read may return fewer than 5 bytes; the count is not checked.
-                    m_source.Read(nArr, 0, 5);
+                    // A single Read may return fewer than 5 bytes, so it reads on until all 5 are
+                    // in; 0 bytes means the stream has ended.
+                    for (var nRead = 0; nRead < nArr.Length; ) {
+                        var n = m_source.Read(nArr, nRead, nArr.Length - nRead);
+                        if (n == 0) throw new EndOfStreamException();
+                        nRead += n;
+                    }
                 }
                 catch (TimeoutException)
                 {
                     Logger.Error("Massa-K plugin. Timeout");
+                    lock (m_sync) {
+                        m_weightInfo = null;
+                    }
+                    continue;
+                }
+                catch (Exception ex)
+                {
+                    // The stream was closed by SetStream, has ended or failed.
+                    Logger.Error(ex.Message);
                     lock (m_sync) {
                         m_weightInfo = null;
                     }
@@ -97,7 +111,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.MassaK
                 nInfo.Weight = nWeight / 1000m;
 
                 lock (m_sync) {
-                    m_weightInfo = nInfo;
+                    m_weightInfo = (WeightInfo)nInfo.Clone();
                 }
             }
         }
@@ -111,7 +125,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.MassaK
                 m_terminating = true;
                 m_source.Dispose();
                 try {
-                    if (m_thread.IsAlive) {
+                    if (!m_thread.Join(5000)) {
                         m_thread.Abort();
                     }
                 }

@@ -10,8 +10,7 @@ mkdir -p /system/usr/lib
 for lib in evas idlprinter websupport syshealthmgr; do
   gcc -shared -fPIC -O2 -o "/system/usr/lib/lib$lib.so" "$HERE/$lib.c"
 done
-# on the printer the library stays loaded, so the code's dlclose leaves its function usable
-gcc -shared -fPIC -O2 -Wl,-z,nodelete -o /system/usr/lib/libimage.so.0.0.0 "$HERE/image.c"
+gcc -shared -fPIC -O2 -o /system/usr/lib/libimage.so.0.0.0 "$HERE/image.c"
 
 libc=$(gcc -print-file-name=libc.so.6)
 libc=$(readlink -f "$libc")

@@ -77,14 +77,6 @@ namespace Tests.Program
             }
         }
 
-        private class DecimalToTextConverter : TypeConverter
-        {
-            public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-            {
-                return sourceType == typeof(decimal);
-            }
-        }
-
         private class Target
         {
             public string ScaleId { get; set; }
@@ -114,10 +106,11 @@ namespace Tests.Program
             Assert.Throws<MissingMemberException>(() => PropertyBinding.Bind(settings, "ScaleId", receiver, "Scale"));
             Assert.Throws<ArgumentException>(() => PropertyBinding.Bind(settings, "ScaleId", target, "Number"));
 
-            var converted = PropertyBinding.Bind(settings, "MinStableWeight", target, "ScaleId", new DecimalToTextConverter());
+            // a number converter turns the numeric source into the text target
+            var converted = PropertyBinding.Bind(settings, "MinStableWeight", target, "ScaleId", new DecimalConverter());
             settings.MinStableWeight = 1.5m;
             Assert.Equal("1.5", target.ScaleId);
-            Assert.Throws<ArgumentException>(() => PropertyBinding.Bind(settings, "PrintOnScanner", target, "ScaleId", new DecimalToTextConverter()));
+            Assert.Throws<ArgumentException>(() => PropertyBinding.Bind(settings, "ScaleId", target, "Number", new StringConverter()));
             settings.ScaleId = "";
         }
     }

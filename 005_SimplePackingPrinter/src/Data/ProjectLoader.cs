@@ -23,7 +23,8 @@ namespace SimplePackingPrinter.Data
         private static readonly imgInstallImageDelegate InstallImage;
 
         /// <summary>
-        /// Runs once per process; a load failure is only logged, not thrown.
+        /// Runs once per process; a load failure is only logged, not thrown. The library stays
+        /// loaded, since InstallImage calls into it.
         /// </summary>
         static ProjectLoader()
         {
@@ -44,10 +45,6 @@ namespace SimplePackingPrinter.Data
                 {
                     JalteTo.Logs.Logger.Error("Can't find imgInstallImage in libimage.so");
                 }
-
-                // The library handle is closed right after resolving the symbol, while
-                // InstallImage keeps its function pointer.
-                dlclose(libHanlde);
             }
             else
             {

@@ -28,9 +28,9 @@ namespace SimplePackingPrinter.Model
 
         void PropertyBinding_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only changes to the bound source property start an update; other property names are
-            // ignored.
-            if (e.PropertyName == m_sourceProp.Name) Refresh();
+            // Changes to the bound source property, or to all properties (a null or empty name),
+            // start an update; other property names are ignored.
+            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == m_sourceProp.Name) Refresh();
         }
         
         /// <summary>
@@ -117,9 +117,9 @@ namespace SimplePackingPrinter.Model
             if (targetPorp == null) throw new MissingMemberException(
                 string.Format("Can't find property {0} in target object (type {1})", targetName, target.GetType()));
 
-            // The converter is asked to convert both from the source type and to the target type
-            // before the binding is made. A null converter throws here.
-            if (!typeConverter.CanConvertFrom(sourceProp.PropertyType) || !typeConverter.CanConvertTo(targetPorp.PropertyType)) throw new ArgumentException(
+            // The converter, one for the source type, is asked to convert to the target type, as
+            // Refresh does, before the binding is made. A null converter throws here.
+            if (!typeConverter.CanConvertTo(targetPorp.PropertyType)) throw new ArgumentException(
                 string.Format("typeConverter can't convert source property ({0}) to type property ({1})", sourceProp.PropertyType, targetPorp.PropertyType));
 
             var pb = new PropertyBinding()

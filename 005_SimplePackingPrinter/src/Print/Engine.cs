@@ -47,7 +47,7 @@ namespace SimplePackingPrinter.Print
             if (handle != IntPtr.Zero)
             {
                 Logger.Trace("libimage.so loaded");
-                // Only the function pointer is kept; the library is closed right after the lookup.
+                // The library stays loaded, since InstallImage keeps a pointer into it.
                 IntPtr add = dlsym(handle, "imgInstallImage");
                 if (add != IntPtr.Zero)
                 {
@@ -55,7 +55,6 @@ namespace SimplePackingPrinter.Print
                     Logger.Trace("imgInstallImage initialized");
                 }
                 else Logger.Error("Can't find imgInstallImage in libimage.so");
-                dlclose(handle);
             }
             else Logger.Error("Can't load libimage.so");
 
@@ -91,7 +90,7 @@ namespace SimplePackingPrinter.Print
         public void Dispose()
         {
             // clear cashe
-            m_cashe.Values.OfType<IDisposable>().ToList().ForEach(x => x.Dispose());
+            m_cashe.Values.Select(x => x.DrawingObj).ToList().ForEach(x => x.Dispose());
             m_cashe.Clear();           
             m_printControl.Dispose();
         }

@@ -120,9 +120,9 @@ namespace JalteTo.Intermec.Gui {
 
         private readonly Func<BackgroundWorker,object> m_action;
 
-        private bool m_cancelRequested;
+        private volatile bool m_cancelRequested;
         private object m_result;
         private Exception m_exception;
-        private bool m_done;
+        private volatile bool m_done;
     }
 }

@@ -47,7 +47,8 @@ namespace JalteTo.Intermec.Gui
                 JalteTo.Logs.Logger.Trace("IntermecKeypad main loop stopped");
             }
             NativeMethods.idlUIUnregisterCallbackTimer(timerId);
-            cb = null;
+            // Keeps the timer delegate reachable until the native loop no longer calls it.
+            GC.KeepAlive(cb);
         }
 
         private Thread _keypadThread;

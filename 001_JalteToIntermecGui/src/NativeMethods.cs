@@ -84,9 +84,10 @@ namespace JalteTo.Intermec.Gui {
         public static extern void evas_object_del( IntPtr objectHandle );
 
         /// <summary>
-        /// bool is marshalled with the default 4-byte rule.
+        /// The native boolean is one byte wide, so only that byte is read.
         /// </summary>
         [DllImport( EvasLib )]
+        [return: MarshalAs( UnmanagedType.I1 )]
         public static extern bool evas_object_visible_get( IntPtr objectHandle );
 
         [DllImport( EvasLib )]
@@ -106,11 +107,11 @@ namespace JalteTo.Intermec.Gui {
         public static extern void evas_object_text_font_set(IntPtr obj, [MarshalAs( UnmanagedType.LPStr )] string fontName, int size);
 
         /// <summary>
-        /// Marshalling a returned LPStr makes the runtime free the native pointer after copying it.
+        /// The returned string stays owned by Evas, so it comes back as a raw pointer for
+        /// Marshal.PtrToStringAnsi and is never freed here.
         /// </summary>
         [DllImport( EvasLib )]
-        [return: MarshalAs( UnmanagedType.LPStr )]
-        public static extern string evas_object_text_font_source_get( IntPtr obj );
+        public static extern IntPtr evas_object_text_font_source_get( IntPtr obj );
 
         [DllImport( EvasLib )]
         public static extern IntPtr evas_imaging_font_load( [MarshalAs( UnmanagedType.LPStr )] string file, [MarshalAs( UnmanagedType.LPStr )] string key, int size );

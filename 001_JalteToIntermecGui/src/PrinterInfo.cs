@@ -90,7 +90,7 @@ namespace JalteTo.Intermec.Gui
         {
             try
             {
-                return System.IO.File.ReadAllText("/sys/class/net/eth0/address");
+                return System.IO.File.ReadAllText("/sys/class/net/eth0/address").Trim();
             }
             catch (Exception ex)
             {

@@ -95,7 +95,7 @@ void evas_object_layer_set(Obj *o, int layer) { o->layer = layer; }
 int evas_object_layer_get(Obj *o) { return o->layer; }
 void evas_object_show(Obj *o) { o->visible = 1; }
 void evas_object_hide(Obj *o) { o->visible = 0; }
-int evas_object_visible_get(Obj *o) { return o->visible; }
+unsigned char evas_object_visible_get(Obj *o) { return (unsigned char)o->visible; }
 
 void evas_object_text_text_set(Obj *o, const char *text) {
     free(o->text);

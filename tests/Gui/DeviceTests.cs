@@ -121,6 +121,11 @@ namespace Tests.Gui
                         text.Show();
                         canvas.Update();
                         Assert.Contains("на " + adapter, File.ReadAllText(GuiHost.ScreenFile));
+                        int small, large, height;
+                        text.GetSizeHint(out small, out height);
+                        text.FontSize = 40; // a new font size is measured anew
+                        text.GetSizeHint(out large, out height);
+                        Assert.True(large > small, small + " then " + large);
                         text.Dispose();
                     }
                 }

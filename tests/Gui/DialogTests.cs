@@ -52,6 +52,17 @@ namespace Tests.Gui
                 Assert.All(lines, l => Assert.True(l.Length * 10 <= 312, l));
                 Press(Keys.BlueButton);
                 End(shown);
+
+                // a word wider than the dialog is cut where the width ends
+                var code = new string('7', 45);
+                shown = Begin(() => Dialog.ShowDialog(host, "Код: " + code, DialogButtons.Ok));
+                WaitForScreen("Код:");
+                lines = ScreenLines().Where(l => l.StartsWith("layer=1102 ") && TextOf(l) != "OK").Select(TextOf).ToList();
+                Assert.Equal("Код:", lines[0]);
+                Assert.Equal(code, string.Concat(lines.Skip(1)));
+                Assert.All(lines, l => Assert.True(l.Length * 10 <= 312, l));
+                Press(Keys.BlueButton);
+                End(shown);
                 Press(Keys.Back);
             });
         }

@@ -81,6 +81,47 @@ namespace Tests.Gui
             });
         }
 
+        /// <summary>
+        /// Row 1: A, B and the wide G over columns 3-4; row 2: C, a label, the wide D over 3-4, E.
+        /// </summary>
+        private class SpanForm : Form
+        {
+            public readonly List<string> Clicks = new List<string>();
+
+            public SpanForm()
+            {
+                Caption = "SPANS";
+            }
+
+            protected override void BuildLayout(FormLayoutBuilder builder)
+            {
+                foreach (var cell in new[] { "A 1 1 1", "B 1 2 1", "G 1 3 2", "C 2 1 1", "D 2 3 2", "E 2 5 1" })
+                {
+                    var parts = cell.Split(' ');
+                    var button = builder.AddButton(int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]));
+                    button.Text = parts[0];
+                    button.Click += (s, e) => Clicks.Add(parts[0]);
+                }
+                builder.AddLabel(2, 2, 1).Text = "LABEL";
+            }
+        }
+
+        [Fact]
+        public void ArrowsReachTheNeighbourOfAWideControlAndKeepTheFocusWhereNoneIs()
+        {
+            Run(() => new SpanForm(), form =>
+            {
+                WaitFocused(form, "A");
+                Press(Keys.Right, Keys.Right, Keys.Left, Keys.BlueButton); // A, B, G, back to B
+                Press(Keys.Down, Keys.BlueButton); // nothing below B: B keeps it
+                Press(Keys.Left, Keys.Down, Keys.Right, Keys.BlueButton); // A, C; a label right of C
+                Press(Keys.Up, Keys.Right, Keys.Right, Keys.Down, Keys.Right, Keys.Up, Keys.BlueButton); // A, B, G, D, E; nothing above E
+                Assert.True(WaitUntil(() => form.Clicks.Count == 4), string.Join(",", form.Clicks));
+                Assert.Equal(new[] { "B", "B", "C", "E" }, form.Clicks);
+                Press(Keys.Back);
+            });
+        }
+
         [Fact]
         public void ClosingCanBeRefused()
         {

@@ -38,6 +38,7 @@ namespace Tests.Gui
             {
                 Assert.Equal("5.1.20.3", AskAddress(host, "192.168.0.1", ".1.20.3"));
                 Assert.Equal("192.168.0.1", AskAddress(host, "192.168.0.1", "55.1"));
+                Assert.Equal("192.168.0.1", AskAddress(host, "192.168.0.1", ".1.2")); // three parts only
                 Press(Keys.Back);
             });
         }

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using JalteTo.Intermec.Gui;
+using JalteTo.Intermec.Gui.Controls;
 using JalteTo.Intermec.Gui.Events;
 using JalteTo.Intermec.Gui.Forms;
 using Xunit;
@@ -33,6 +36,27 @@ namespace Tests.Gui
                 Assert.Equal("Груша", Pick(host, "Груша", Keys.Down, Keys.Back));
                 Press(Keys.Back);
             });
+        }
+
+        /// <summary>An owner with nothing to redraw.</summary>
+        private class NoOwner : ICanvasProvider
+        {
+            public Canvas Canvas => null;
+            public void Invalidate() { }
+            public void Update() { }
+        }
+
+        [Fact]
+        public void EmptyListOpensIgnoresMovesAndOkAndBackGivesNothing()
+        {
+            Application.Init();
+            var keys = Task.Run(() =>
+            {
+                WaitForScreen("ПУСТО");
+                Press(Keys.Down, Keys.Up, Keys.BlueButton, Keys.Back);
+            });
+            Assert.Null(ListViewForm.Show(new NoOwner(), "ПУСТО", new List<object>(), null));
+            keys.Wait();
         }
 
         private class Counter

@@ -29,21 +29,22 @@ namespace JalteTo.Intermec.Gui.Adapters
 
             try
             {
-                process = Process.Start(new ProcessStartInfo
+                using (process = Process.Start(new ProcessStartInfo
                 {
                     FileName = "/bin/ps",
                     Arguments = "ax",
                     UseShellExecute = false,
                     RedirectStandardOutput = true
-                });
+                }))
+                {
+                    // Reads the output before waiting for exit, so a listing longer than the pipe
+                    // buffer cannot block ps; a nonzero exit code is still caught before parsing.
+                    output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
 
-                // Reads the output before waiting for exit, so a listing longer than the pipe
-                // buffer cannot block ps; a nonzero exit code is still caught before parsing.
-                output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-
-                if (process.ExitCode != 0)
-                    throw new InvalidOperationException($"\"ps ax\" failed with code {process.ExitCode}");
+                    if (process.ExitCode != 0)
+                        throw new InvalidOperationException($"\"ps ax\" failed with code {process.ExitCode}");
+                }
             }
             catch (Exception ex)
             {

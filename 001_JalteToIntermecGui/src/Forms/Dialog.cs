@@ -170,8 +170,7 @@ namespace JalteTo.Intermec.Gui.Forms
                             idx = text2.LastIndexOf(' ', startIdx);
                             if (idx == -1)
                             {
-                                // No space left to break at: the last cut (or an empty string when
-                                // there was none) is kept, and the full line stays on the stack.
+                                // No space left to break at: the line is cut by characters below.
                                 break;
                             }
 
@@ -182,13 +181,26 @@ namespace JalteTo.Intermec.Gui.Forms
                             startIdx = idx - 1;
                         }
 
-                        // With no break, the same line stays on the stack, is measured again and
-                        // can add line after line until the height limit stops it.
                         if (idx != -1)
                         {
                             var newText = text2.Substring(idx + 1);
                             linesStack.Pop();
                             linesStack.Push(newText);
+                        }
+                        else
+                        {
+                            // With no space that brings it within the width, the line is cut at
+                            // its longest start that fits (one character at least), and the rest
+                            // goes back on the stack.
+                            var length = text2.Length;
+                            do
+                            {
+                                currentText = text2.Substring(0, --length);
+                                TextSizeHint.GetHint("Andale Mono Bold", fontSize, currentText, out currentWidth,
+                                    out currentHeight);
+                            } while (currentWidth > dialogMaxWidth && length > 1);
+                            linesStack.Pop();
+                            linesStack.Push(text2.Substring(length));
                         }
 
                         fitInfo.LineItems.Add(new LineItem()

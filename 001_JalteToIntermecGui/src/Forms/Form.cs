@@ -308,10 +308,9 @@ namespace JalteTo.Intermec.Gui.Forms
                                 int xx = focused?.Column ?? 1;
                                 int row = focused?.Row ?? m_focusableControls.Min(x => x.Row);
                                 int minCol = (int)(m_focusableControls.Where(x => x.Row == row).Min(x => (int?)x.Column) ?? 1);
-                                // Left steps back by the span as well, which lands before a wide
-                                // control only when its own span is 1; it is clamped to the row's
-                                // first column.
-                                xx = Math.Max(minCol, xx - (focused?.ColumnSpan - 1 ?? 0) - 1);
+                                // Left moves to the column just before the control's start,
+                                // clamped to the row's first column.
+                                xx = Math.Max(minCol, xx - 1);
                                 FindControl(row, xx)?.SetFocus();
                             }
                         }
@@ -338,6 +337,12 @@ namespace JalteTo.Intermec.Gui.Forms
                             }
                         }
                         break;
+                }
+
+                // A key that finds no control to move to leaves the focus where it was.
+                if (focused != null && !m_focusableControls.Exists(x => x.GetControl<FocusableControl>().Focused))
+                {
+                    focused.GetControl<FocusableControl>().SetFocus();
                 }
             }
         }

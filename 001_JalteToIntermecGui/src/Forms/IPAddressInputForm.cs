@@ -47,7 +47,7 @@ namespace JalteTo.Intermec.Gui.Forms
             m_text = builder.AddLabel(1, 2, 4);
             m_text.Text = m_initialValue;
             m_text.FontSize = 23;
-            builder.AddPlaceholder(1, 5, 1);
+            builder.AddPlaceholder(1, 6, 1);
 
             builder.AddPlaceholder(2, 1, 1);
             var btn1 = builder.AddButton(2, 2, 1);
@@ -193,14 +193,15 @@ namespace JalteTo.Intermec.Gui.Forms
 
         private string GetIPAddressResult()
         {
-            // Cancelling, or confirming empty text, returns the value the form was opened with.
+            // Cancelling, or confirming empty text, returns the value the form was opened with, as
+            // does anything but a full dotted-quad address.
             if (string.IsNullOrEmpty(m_resultText))
             {
                 return m_initialValue;
             }
 
             System.Net.IPAddress result;
-            return System.Net.IPAddress.TryParse(m_resultText, out result) ? m_resultText : m_initialValue;
+            return System.Net.IPAddress.TryParse(m_resultText, out result) && m_resultText.Split('.').Length == 4 ? m_resultText : m_initialValue;
         }
     }
 }

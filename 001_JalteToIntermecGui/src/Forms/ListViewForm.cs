@@ -216,6 +216,11 @@ namespace JalteTo.Intermec.Gui.Forms
             }
             
             var keyUpEvent = evt as KeyUpEvent;
+            // An empty list has nothing to move to or confirm, so only Back acts on it.
+            if (m_items.Count == 0 && keyUpEvent?.Key != Keys.Back)
+            {
+                return;
+            }
             // Back cancels with no selection unless the subclass requires a choice.
             if (keyUpEvent?.Key == Keys.Back && !MustSelect)
             {
@@ -393,9 +398,9 @@ namespace JalteTo.Intermec.Gui.Forms
                 });
 
             var viewportHeight = m_canvas.Height - m_headerRect.Height;
-            // Rounded up so a partly shown last row counts, e.g. a 286-pixel viewport gives
-            // ceil(7.15) = 8 rows.
-            m_viewportCapacity = (int)Math.Ceiling((viewportHeight / (float) ListViewFormItemHeight));
+            // Rounded down so only fully shown rows count, e.g. a 286-pixel viewport gives
+            // floor(7.15) = 7 rows.
+            m_viewportCapacity = (int)Math.Floor((viewportHeight / (float) ListViewFormItemHeight));
 
             m_visibleItems = new List<ListViewFormItem>(m_viewportCapacity);
 
@@ -411,9 +416,12 @@ namespace JalteTo.Intermec.Gui.Forms
             m_handlerRectangle.Show();
 
             // With no initial selection the first item is selected, so Show always returns an item
-            // unless cancelled.
-            m_selectedObjectIdx = m_selectedObjectIdx == -1 ? 0 : m_selectedObjectIdx;
-            m_items[m_selectedObjectIdx].SetFocus();
+            // unless cancelled; an empty list has none.
+            m_selectedObjectIdx = m_selectedObjectIdx == -1 ? Math.Min(0, m_items.Count - 1) : m_selectedObjectIdx;
+            if (m_selectedObjectIdx != -1)
+            {
+                m_items[m_selectedObjectIdx].SetFocus();
+            }
             // Forced scroll places the initial selection at the top whether or not it is already
             // visible.
             EnsureVisible(m_selectedObjectIdx, EnsureVisiblePreferPos.Top, true);
@@ -449,9 +457,8 @@ namespace JalteTo.Intermec.Gui.Forms
 
             if (!forceScroll)
             {
-                // Visibility adds the header height to the offset, while item positions start at
-                // zero.
-                var visibleFrom = m_headerRect.Height + m_topPos;
+                // Item positions and the offset both start at zero under the header.
+                var visibleFrom = m_topPos;
                 var visibleTo = visibleFrom + (m_canvas.Height - m_headerRect.Height);
                 if (visibleFrom <= needPos)
                 {

@@ -156,12 +156,13 @@ namespace JalteTo.Intermec.Gui.Primitives
         }
 
         /// <summary>
-        /// The object is hidden before it is deleted.
+        /// The object is hidden before it is deleted, and the canvas is redrawn without it.
         /// </summary>
         public virtual void Dispose()
         {
             NativeMethods.evas_object_hide(Handle);
             NativeMethods.evas_object_del(Handle);
+            Canvas.Invalidate();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace JalteTo.Intermec.Gui.Primitives
     }
 
     /// <summary>
-    /// A single-line text object. Its measured size is cached until the text changes.
+    /// A single-line text object. Its measured size is cached until the text or font changes.
     /// </summary>
     public class TextBlock : Primitive
     {
@@ -51,8 +51,7 @@ namespace JalteTo.Intermec.Gui.Primitives
             Marshal.Copy(txt_arr, 0, txt_ptr, txt_arr.Length);
             NativeMethods.evas_object_text_text_set(Handle, txt_ptr);
             Marshal.FreeHGlobal(txt_ptr);
-            // Only a text change invalidates the size hint; changes to the font name or size leave
-            // the cached hint unchanged.
+            // A text change invalidates the size hint, as a font name or size change does.
             m_sizeHintInvalid = true;
         }
 
@@ -86,6 +85,7 @@ namespace JalteTo.Intermec.Gui.Primitives
                 CheckSize(value);
                 m_fontSize = value;
                 NativeMethods.evas_object_text_font_set(Handle, m_fontName, m_fontSize);
+                m_sizeHintInvalid = true;
             }
         }
 
@@ -98,6 +98,7 @@ namespace JalteTo.Intermec.Gui.Primitives
                     return;
                 m_fontName = value;
                 NativeMethods.evas_object_text_font_set(Handle, m_fontName, m_fontSize);
+                m_sizeHintInvalid = true;
             }
         }
 

@@ -25,11 +25,12 @@ namespace JalteTo.Intermec.Gui.Surface
         public bool DumpUpdates { get; set; }
 
         /// <summary>
-        /// Releases only the canvas; the buffer allocated for PixelBuffer stays allocated.
+        /// Releases the canvas, then the buffer allocated for PixelBuffer.
         /// </summary>
         public virtual void Dispose()
         {
             NativeMethods.evas_free(m_evas);
+            Marshal.FreeHGlobal(PixelBuffer);
         }
         public void Init(IDeviceAdapter device)
         {

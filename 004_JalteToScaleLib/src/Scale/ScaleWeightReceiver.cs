@@ -64,7 +64,7 @@ namespace JalteTo.ScaleLib.Scale
             try {
                 m_scaleControl.Start();
             } catch (Exception ex) {
-                Logger.Trace("Can't start scale {0} on {1}. {2}", ScaleId, ScalePort, Logger.FormatException(ex, false));
+                Logger.Trace(string.Format("Can't start scale {0} on {1}. {2}", ScaleId, ScalePort, Logger.FormatException(ex, false)));
             }
         }
 

@@ -15,9 +15,6 @@ namespace SimplePackingPrinter.Data
         private static extern IntPtr dlopen(string filename, int flags);
 
         [DllImport("/lib/libdl-2.10.1.so")]
-        private static extern IntPtr dlclose(IntPtr handle);
-
-        [DllImport("/lib/libdl-2.10.1.so")]
         private static extern IntPtr dlsym(IntPtr handle, string symbol);
 
         private static readonly imgInstallImageDelegate InstallImage;

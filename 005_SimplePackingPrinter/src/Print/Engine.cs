@@ -20,9 +20,6 @@ namespace SimplePackingPrinter.Print
         [DllImport("/lib/libdl-2.10.1.so", EntryPoint = "dlopen")]
         private static extern IntPtr dlopen(string filename, int flags);
 
-        [DllImport("/lib/libdl-2.10.1.so", EntryPoint = "dlclose")]
-        private static extern IntPtr dlclose(IntPtr handle);
-
         [DllImport("/lib/libdl-2.10.1.so", EntryPoint = "dlsym")]
         private static extern IntPtr dlsym(IntPtr handle, string symbol);
 

@@ -32,6 +32,6 @@ run_tests() {
 case "${1:-test}" in
   test) install_prerequisites; bash stubs/device/setup.sh; build; run_tests ;;
   start) install_prerequisites; bash stubs/device/setup.sh; build
-    exec stubs/device/run.sh mono 005_SimplePackingPrinter/bin/Debug/net48/SimplePackingPrinter.exe ;;
+    exec stubs/device/run.sh mono SimplePackingPrinter/bin/Debug/net48/SimplePackingPrinter.exe ;;
   *) echo "usage: bash build.sh test|start" >&2; exit 2 ;;
 esac

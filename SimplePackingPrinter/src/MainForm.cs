@@ -27,7 +27,7 @@ namespace SimplePackingPrinter
         private readonly Project m_project;
         private readonly ScaleWeightReceiver m_scaleReceiver = new ScaleWeightReceiver { ScalePort = ScalePort };
         private readonly ScannerDataReceiver m_scannerReceiver = new ScannerDataReceiver();
-        private WeightProcessors.IWeightProcessor m_weightProcessor;
+        private IWeightProcessor m_weightProcessor;
         private Label m_weightLabel;
 
         public MainForm(Project project)
@@ -61,7 +61,7 @@ namespace SimplePackingPrinter
             if (weightChanged != null)
             {
                 ShowWeight(weightChanged.WeightInfo);
-                m_weightProcessor.AddWegith(weightChanged.WeightInfo);
+                m_weightProcessor.AddWeight(weightChanged.WeightInfo);
                 return true;
             }
             var scanned = evt as ScannerEvent;
@@ -100,7 +100,7 @@ namespace SimplePackingPrinter
         {
             var minWeight = Settings.Instance.MinStableWeight;
             m_weightProcessor = Settings.Instance.WeightProcessor == Settings.WeightProcessors.Bizerba
-                ? (WeightProcessors.IWeightProcessor)new BizerbaLikeWeightProcessor(minWeight)
+                ? new BizerbaLikeWeightProcessor(minWeight)
                 : new ZeroWeightRequiredProcessor(minWeight);
             m_weightProcessor.Print += WeightProcessorOnPrint;
         }

@@ -17,7 +17,7 @@ namespace Tests.Program
             var printed = new List<decimal>();
             processor.Print += (s, e) => printed.Add(e.Weight.Weight);
             foreach (var reading in readings)
-                processor.AddWegith(reading);
+                processor.AddWeight(reading);
             return printed;
         }
 

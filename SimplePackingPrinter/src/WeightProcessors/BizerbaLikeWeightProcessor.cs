@@ -5,9 +5,9 @@ using JalteTo.ScaleLib.Scale;
 namespace SimplePackingPrinter.WeightProcessors
 {
     /// <summary>
-    /// Вариант со стабилизацией. В этом варианте метод AddWegith вызывается каждый раз при получении данных от Весов.
+    /// Вариант со стабилизацией. В этом варианте метод AddWeight вызывается каждый раз при получении данных от Весов.
     /// Если вес стабилен и превышает минимальный то вызывается событие Print.
-    /// Последующие вызовы метода AddWegith ничего не делают, если данные от весов не изменились
+    /// Последующие вызовы метода AddWeight ничего не делают, если данные от весов не изменились
     /// Вызов события Print будет прозиходить только при переходе "нестабильный" - "стабильный вес"
     /// Это нужно чтобы печать происходила однократо. Побходного принтера в таком случае использовать нельзя.
     /// </summary>
@@ -21,7 +21,7 @@ namespace SimplePackingPrinter.WeightProcessors
         /// A null reading clears Weight, so the next reading is not compared with the one before
         /// the gap.
         /// </summary>
-        public void AddWegith(WeightInfo weightInfo)
+        public void AddWeight(WeightInfo weightInfo)
         {
             if (weightInfo == null)
             {

@@ -1,20 +1,26 @@
 using System;
-using JalteTo.ScaleLib;
+using JalteTo.ScaleLib.Scale;
 
 namespace SimplePackingPrinter.WeightProcessors
 {
-    internal interface IWeightProcessor
+    /// <summary>
+    /// Интерфейс для реализации обработчика, который анализирует вес со весов, и в определенный момент печатает этикетку
+    /// </summary>
+    interface IWeightProcessor
     {
-        JalteTo.ScaleLib.Scale.WeightInfo Weight { get; }
-
         /// <summary>
-        /// Raised when collected readings should trigger a label print.
+        /// Raised when the processor decides a label should be printed. The args carry the reading
+        /// that caused it.
         /// </summary>
         event EventHandler<WeightProcessorPrintEventArgs> Print;
-
         /// <summary>
-        /// Feeds one scale reading into the processor.
+        /// Последний взвешенные данные с весов. Если весы выключен, то свойтсво содержит null
         /// </summary>
-        void AddWegith(JalteTo.ScaleLib.Scale.WeightInfo weightInfo);
+        WeightInfo Weight { get;}
+        /// <summary>
+        /// Добавляет данные о весах в обработчик
+        /// </summary>
+        /// <param name="weightInfo"></param>
+        void AddWeight(WeightInfo weightInfo);
     }
 }

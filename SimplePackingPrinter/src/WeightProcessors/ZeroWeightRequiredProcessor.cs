@@ -22,7 +22,7 @@ namespace SimplePackingPrinter.WeightProcessors
         {
             m_minWeight = minWeight;
         }
-        public void AddWegith(WeightInfo info)
+        public void AddWeight(WeightInfo info)
         {
             Weight = info;
             // A null reading leaves the armed state as it was.

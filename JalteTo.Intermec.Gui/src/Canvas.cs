@@ -18,7 +18,7 @@ namespace JalteTo.Intermec.Gui {
         /// <summary>
         /// Помечена ли поверхность на перерисовку
         /// </summary>
-        public bool Invlaidated { get; private set; }
+        public bool Invalidated { get; private set; }
 
         /// <summary>
         /// Конструктор
@@ -36,11 +36,11 @@ namespace JalteTo.Intermec.Gui {
         }
 
         /// <summary>
-        /// Обновляет экран. Использовать в случае, когда поверхность рисования не была помечена <see cref="Invlaidated"/>
+        /// Обновляет экран. Использовать в случае, когда поверхность рисования не была помечена <see cref="Invalidated"/>
         /// </summary>
         public void Update() {
             m_evasSurface.Update();
-            Invlaidated = false;
+            Invalidated = false;
         }
 
         /// <summary>
@@ -108,9 +108,9 @@ namespace JalteTo.Intermec.Gui {
 		public void Dispose() { m_evasSurface.Dispose(); }
 
         /// <summary>
-        /// Помечает метку "Invlaidated"
+        /// Помечает метку "Invalidated"
         /// </summary>
-        public void Invalidate() { Invlaidated = true; }
+        public void Invalidate() { Invalidated = true; }
 
         /// <summary>
         /// Перерисовка экрана, если поверхность была помечена на перерисовку
@@ -118,9 +118,9 @@ namespace JalteTo.Intermec.Gui {
         public void Render() {
             // Calling Render repeatedly redraws only once per Invalidate, e.g. three Invalidate
             // calls then two Render calls give one update.
-            if ( Invlaidated ) {
+            if ( Invalidated ) {
                 m_evasSurface.Update();
-                Invlaidated = false;
+                Invalidated = false;
             }
         }
 

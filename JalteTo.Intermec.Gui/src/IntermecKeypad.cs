@@ -112,7 +112,7 @@ namespace JalteTo.Intermec.Gui
             }
             else
             {
-                OnKeyEvent?.Invoke(Translate(keycode));
+                OnKeyEvent?.Invoke(keyEvent);
             }
         }
 

@@ -16,9 +16,9 @@ namespace JalteTo.Intermec.Gui.Adapters
         /// <summary>
         /// Copies each rendered image into the mapped framebuffer, rearranging bytes for the panel.
         /// </summary>
-        private class Tranformer
+        private class Transformer
         {
-            public Tranformer()
+            public Transformer()
             {
                 m_fd = NativeMethods.open("/dev/fb0", 2 /*O_RDWR*/);
                 if (m_fd < 0)
@@ -34,7 +34,7 @@ namespace JalteTo.Intermec.Gui.Adapters
             /// Source holds the 234 rows of the screen; each row reads 106 groups of 12 bytes plus
             /// one group of 8, 1280 bytes in all.
             /// </summary>
-            public unsafe void Tranform(IntPtr source)
+            public unsafe void Transform(IntPtr source)
             {
                 var pOut = (byte*)m_outBuf.ToPointer();
                 var pSource = (byte*)source.ToPointer();
@@ -145,7 +145,7 @@ namespace JalteTo.Intermec.Gui.Adapters
         /// </summary>
         private class EvasSurface : ImageBufferSurface
         {
-            public EvasSurface(Tranformer transformer)
+            public EvasSurface(Transformer transformer)
             {
                 // Each surface gets a new id, used only in trace lines.
                 m_currentId = Interlocked.Increment(ref mS_id);
@@ -161,7 +161,7 @@ namespace JalteTo.Intermec.Gui.Adapters
                 {
                     // A null reference thrown here is logged and ignored, so the update still
                     // returns.
-                    m_transformer.Tranform(PixelBuffer);
+                    m_transformer.Transform(PixelBuffer);
                 }
                 catch (NullReferenceException)
                 {
@@ -171,7 +171,7 @@ namespace JalteTo.Intermec.Gui.Adapters
                 Logger.Trace($"OnUpdated {m_currentId}, PixelBuf {PixelBuffer.ToInt32()} <<<");
             }
 
-            private readonly Tranformer m_transformer;
+            private readonly Transformer m_transformer;
 
             private readonly int m_currentId;
 
@@ -226,7 +226,7 @@ namespace JalteTo.Intermec.Gui.Adapters
 
         public IEvasSurface CreateAndInitSurface()
         {
-            var s = new EvasSurface(mS_tranformer);
+            var s = new EvasSurface(mS_transformer);
             s.Init(this);
 
             return s;
@@ -256,6 +256,6 @@ namespace JalteTo.Intermec.Gui.Adapters
         /// One transformer, and so one framebuffer mapping, is shared by every surface and built
         /// with the adapter type.
         /// </summary>
-        private static readonly Tranformer mS_tranformer = new Tranformer();
+        private static readonly Transformer mS_transformer = new Transformer();
     }
 }

@@ -145,7 +145,7 @@ namespace JalteTo.Intermec.Gui.Forms
                     string text2 = linesStack.Peek();
                     int width;
                     int height;
-                    TextSizeHint.GetHint("Andale Mono Bold", fontSize, text2, out width, out height);
+                    TextSizeHint.GetHint(TextBlock.DefaultFontName, fontSize, text2, out width, out height);
                     currentDialogHeight += height;
                     // Height is added before the check, so a line that would overflow is not added
                     // and the loop moves to the next font size.
@@ -175,7 +175,7 @@ namespace JalteTo.Intermec.Gui.Forms
                             }
 
                             currentText = text2.Substring(0, idx);
-                            TextSizeHint.GetHint("Andale Mono Bold", fontSize, currentText, out currentWidth,
+                            TextSizeHint.GetHint(TextBlock.DefaultFontName, fontSize, currentText, out currentWidth,
                                 out currentHeight);
 
                             startIdx = idx - 1;
@@ -196,7 +196,7 @@ namespace JalteTo.Intermec.Gui.Forms
                             do
                             {
                                 currentText = text2.Substring(0, --length);
-                                TextSizeHint.GetHint("Andale Mono Bold", fontSize, currentText, out currentWidth,
+                                TextSizeHint.GetHint(TextBlock.DefaultFontName, fontSize, currentText, out currentWidth,
                                     out currentHeight);
                             } while (currentWidth > dialogMaxWidth && length > 1);
                             linesStack.Pop();

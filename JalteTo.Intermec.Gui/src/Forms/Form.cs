@@ -48,7 +48,7 @@ namespace JalteTo.Intermec.Gui.Forms
 
         public const int RowHeight = 40;
         public const int HeaderSize = 35;
-        public const int DefaultLayout = 100;
+        public const int DefaultLayer = 100;
 
         private readonly List<FormItem> m_formItems = new List<FormItem>();
         private List<FormItem> m_focusableControls;
@@ -122,9 +122,9 @@ namespace JalteTo.Intermec.Gui.Forms
             m_background.Show();
 
             m_textCaption = m_canvas.CreateTextBlock(m_caption, 22);
-            m_textCaption.Move(5, 5);
+            m_textCaption.Move(Padding, Padding);
             m_textCaption.Resize(m_canvas.Width - (Padding * 2), Form.HeaderSize - Padding);
-            m_textCaption.Layer = Form.DefaultLayout;
+            m_textCaption.Layer = DefaultLayer;
             m_textCaption.Color = Color.Green;
             m_textCaption.Show();
 
@@ -136,23 +136,20 @@ namespace JalteTo.Intermec.Gui.Forms
             int cols = m_formItems.Max(x => x.Column);
 
             // Width is split evenly, e.g. 240 / 3 = 80 per column.
-            int xstep = (int)Canvas.Width / cols;
-            int xOffset = 5;
-            int yOffset = 5;
-            int yHead = 35;
+            int columnWidth = Canvas.Width / cols;
             // Each row is a fifth of the area under the header, e.g. (320 - 35) / 5 = 57, so about
             // five rows fit.
-            int yFoot = (Canvas.Height - HeaderSize) / 5;
+            int rowHeight = (Canvas.Height - HeaderSize) / 5;
 
-            Logger.Trace($"columnsCount: {cols}, columnWidth: {xstep}");
+            Logger.Trace($"columnsCount: {cols}, columnWidth: {columnWidth}");
 
             foreach (var item in m_formItems)
             {
                 // Padding is taken off width and height to leave a gap between neighbouring cells.
-                item.Control.Size = new Size(xstep * item.ColumnSpan - Padding, yFoot - Padding);
-                item.Control.Location = new Point(xOffset + xstep * (item.Column - 1) + 0, yOffset + yHead + ((item.Row - 1) * yFoot));
+                item.Control.Size = new Size(columnWidth * item.ColumnSpan - Padding, rowHeight - Padding);
+                item.Control.Location = new Point(Padding + columnWidth * (item.Column - 1), Padding + HeaderSize + ((item.Row - 1) * rowHeight));
                 Logger.Trace($"w:{item.Control.Size.Width} h:{item.Control.Size.Height} x:{item.Control.Location.X} y:{item.Control.Location.Y}");
-                item.Control.Layer = Form.DefaultLayout + 1;
+                item.Control.Layer = DefaultLayer + 1;
                 item.Control.Visible = true;
             }
 
@@ -267,11 +264,11 @@ namespace JalteTo.Intermec.Gui.Forms
                                 // Right moves to the column just after the span, clamped to the
                                 // last start column in the row; with no focus it starts at the
                                 // first row.
-                                int xx = focused?.Column ?? 0;
+                                int column = focused?.Column ?? 0;
                                 var row = focused?.Row ?? m_focusableControls.Min(x => x.Row);
                                 var maxCol = m_focusableControls.Where(x => x.Row == row).Max(x => x.Column);
-                                xx = Math.Min(maxCol, xx + (focused?.ColumnSpan - 1 ?? 0) + 1);
-                                FindControl(row, xx)?.SetFocus();
+                                column = Math.Min(maxCol, column + (focused?.ColumnSpan - 1 ?? 0) + 1);
+                                FindControl(row, column)?.SetFocus();
                             }
                         }
                         break;
@@ -283,13 +280,13 @@ namespace JalteTo.Intermec.Gui.Forms
                             {
                                 // Down searches lower rows in the same column, skipping rows with
                                 // no control there; with no focus it starts from row 1.
-                                int xx = focused?.Column ?? 1;
+                                int column = focused?.Column ?? 1;
                                 int row = focused?.Row ?? 0;
                                 int maxRow = m_focusableControls.Max(x => x.Row);
                                 row = Math.Min(maxRow, row + 1);
                                 for (; row <= maxRow; row++)
                                 {
-                                    var ctrl = FindControl(row, xx);
+                                    var ctrl = FindControl(row, column);
                                     if (ctrl != null)
                                     {
                                         ctrl.SetFocus();
@@ -305,13 +302,13 @@ namespace JalteTo.Intermec.Gui.Forms
                             focused?.GetControl<FocusableControl>().ResetFocus();
                             if (m_focusableControls.Count > 0)
                             {
-                                int xx = focused?.Column ?? 1;
+                                int column = focused?.Column ?? 1;
                                 int row = focused?.Row ?? m_focusableControls.Min(x => x.Row);
-                                int minCol = (int)(m_focusableControls.Where(x => x.Row == row).Min(x => (int?)x.Column) ?? 1);
+                                int minCol = m_focusableControls.Where(x => x.Row == row).Min(x => (int?)x.Column) ?? 1;
                                 // Left moves to the column just before the control's start,
                                 // clamped to the row's first column.
-                                xx = Math.Max(minCol, xx - 1);
-                                FindControl(row, xx)?.SetFocus();
+                                column = Math.Max(minCol, column - 1);
+                                FindControl(row, column)?.SetFocus();
                             }
                         }
                         break;
@@ -321,13 +318,13 @@ namespace JalteTo.Intermec.Gui.Forms
                             focused?.GetControl<FocusableControl>().ResetFocus();
                             if (m_focusableControls.Count > 0)
                             {
-                                int xx = focused?.Column ?? 1;
+                                int column = focused?.Column ?? 1;
                                 int row = focused?.Row ?? 1;
                                 int minRow = m_focusableControls.Min(x => x.Row);
                                 row = Math.Max(minRow, row - 1);
                                 for (; row >= minRow; row--)
                                 {
-                                    var ctrl = FindControl(row, xx);
+                                    var ctrl = FindControl(row, column);
                                     if (ctrl != null)
                                     {
                                         ctrl.SetFocus();

@@ -37,7 +37,7 @@ namespace JalteTo.Intermec.Gui.Forms
         private Rectangle m_scrollBarBackRectangle;
         private Rectangle m_scrollBarForeRectangle;
 
-        private Rectangle m_handlerRectangle;
+        private Rectangle m_handleRectangle;
 
         private TextBlock m_textCaption;
         private List<ListViewFormItem> m_items;
@@ -261,7 +261,7 @@ namespace JalteTo.Intermec.Gui.Forms
                     m_items[m_selectedObjectIdx].SetFocus();
                 }
                 m_scrollBarBackRectangle.Color = Color.White;
-                m_handlerRectangle.Color = Color.White;
+                m_handleRectangle.Color = Color.White;
                 m_scrollBarSelected = false;
             }
             else if (keyUpEvent?.Key == Keys.Right)
@@ -273,7 +273,7 @@ namespace JalteTo.Intermec.Gui.Forms
                 }
                 // Right puts focus on the scroll bar, where Up and Down move by whole pages.
                 m_scrollBarBackRectangle.Color = Color.Green;
-                m_handlerRectangle.Color = Color.Green;
+                m_handleRectangle.Color = Color.Green;
                 m_scrollBarSelected = true;
             }
             else if (keyUpEvent?.Key == Keys.BlueButton)
@@ -347,9 +347,7 @@ namespace JalteTo.Intermec.Gui.Forms
             // Создаём прямоугольник для шапки
             m_headerRect = m_canvas.CreateRectangle();
             m_headerRect.Move(0, 0);
-            // The header height reuses the tick constant, giving 10 + 24 = 34 pixels; changing the
-            // tick count changes the layout.
-            m_headerRect.Resize(m_canvas.Width, TicksBeforeScroll + 24);
+            m_headerRect.Resize(m_canvas.Width, 34);
             m_headerRect.Layer = 1100;
             m_headerRect.Color = Color.Black;
             m_headerRect.Show();
@@ -357,8 +355,7 @@ namespace JalteTo.Intermec.Gui.Forms
             // Создаём текст из шапки
             m_textCaption = m_canvas.CreateTextBlock(m_caption, 22);
             m_textCaption.Move(5, 5);
-            // The caption is 10 pixels narrower than the header, also through the tick constant.
-            m_textCaption.Resize(m_headerRect.Width - TicksBeforeScroll, 30);
+            m_textCaption.Resize(m_headerRect.Width - 10, 30);
             m_textCaption.Layer = m_headerRect.Layer + 1;
             m_textCaption.Color = Color.Green;
             m_textCaption.Show();
@@ -406,14 +403,14 @@ namespace JalteTo.Intermec.Gui.Forms
 
 
             // Создаём прямоугольник-бегунок
-            var handlerRectangleHeight = Math.Max(20.0, Math.Min(1.0, (m_viewportCapacity / (float)m_items.Count)) * (m_scrollBarForeRectangle.Height - 2));
+            var handleRectangleHeight = Math.Max(20.0, Math.Min(1.0, (m_viewportCapacity / (float)m_items.Count)) * (m_scrollBarForeRectangle.Height - 2));
 
-            m_handlerRectangle = m_canvas.CreateRectangle();
-            m_handlerRectangle.Move(m_scrollBarForeRectangle.X + 2, m_scrollBarForeRectangle.Y + 1);
-            m_handlerRectangle.Resize(m_scrollBarForeRectangle.Width - 4, (int)handlerRectangleHeight);
-            m_handlerRectangle.Color = Color.White;
-            m_handlerRectangle.Layer = m_scrollBarForeRectangle.Layer + 1;
-            m_handlerRectangle.Show();
+            m_handleRectangle = m_canvas.CreateRectangle();
+            m_handleRectangle.Move(m_scrollBarForeRectangle.X + 2, m_scrollBarForeRectangle.Y + 1);
+            m_handleRectangle.Resize(m_scrollBarForeRectangle.Width - 4, (int)handleRectangleHeight);
+            m_handleRectangle.Color = Color.White;
+            m_handleRectangle.Layer = m_scrollBarForeRectangle.Layer + 1;
+            m_handleRectangle.Show();
 
             // With no initial selection the first item is selected, so Show always returns an item
             // unless cancelled; an empty list has none.
@@ -489,7 +486,7 @@ namespace JalteTo.Intermec.Gui.Forms
             // With a list shorter than the viewport the top stays at 0 and the handle is not
             // moved.
             var maximumTop = Math.Max(0, pageHeight - (viewportHeight));
-            var scrollableHeight = m_scrollBarForeRectangle.Height - 2 - m_handlerRectangle.Height;
+            var scrollableHeight = m_scrollBarForeRectangle.Height - 2 - m_handleRectangle.Height;
 
             m_topPos = Math.Max(0,Math.Min(maximumTop, newTop));
 
@@ -515,8 +512,8 @@ namespace JalteTo.Intermec.Gui.Forms
             {
                 // Maps the offset proportionally onto the free track, e.g. top 100 of maximum 400
                 // on a 160-pixel track puts the handle 40 down.
-                var adjustedHandlerTop =  (int)(m_topPos * 100.0f / maximumTop * 0.01 * scrollableHeight);
-                m_handlerRectangle.Y = m_scrollBarForeRectangle.Y + 1 + adjustedHandlerTop;
+                var adjustedHandleTop =  (int)(m_topPos * 100.0f / maximumTop * 0.01 * scrollableHeight);
+                m_handleRectangle.Y = m_scrollBarForeRectangle.Y + 1 + adjustedHandleTop;
             }
         }
 
@@ -528,7 +525,7 @@ namespace JalteTo.Intermec.Gui.Forms
             {
                 button.Dispose();
             }
-            m_handlerRectangle.Dispose();
+            m_handleRectangle.Dispose();
             m_scrollBarForeRectangle.Dispose();
             m_scrollBarBackRectangle.Dispose();
             m_textCaption.Dispose();

@@ -54,9 +54,9 @@ namespace JalteTo.Intermec.Gui.Utils
         /// </summary>
         public static void GetHint(string font,int fontSize, string text, out int width, out int height)
         {
-            FontHandle FontInfo;
-            var fontInfo = new FontCacheInfo {FontName = font, FontSize = fontSize};
-            if (!mS_loadedFonts.TryGetValue(fontInfo, out FontInfo))
+            FontHandle fontHandle;
+            var cacheKey = new FontCacheInfo {FontName = font, FontSize = fontSize};
+            if (!mS_loadedFonts.TryGetValue(cacheKey, out fontHandle))
             {
                 var handle = LoadFont(font, fontSize);
                 if (handle == IntPtr.Zero)
@@ -67,15 +67,15 @@ namespace JalteTo.Intermec.Gui.Utils
                 // Offset is twice the width of "W" minus the width of "WW", which is the extra
                 // spacing the engine adds per glyph. For example, a "W" of 12 and a "WW" of 22
                 // give an Offset of 2.
-                FontInfo = new FontHandle {Handle = handle, Offset = (wW1 - wW * 2) / -1};
-                mS_loadedFonts[fontInfo] = FontInfo;
+                fontHandle = new FontHandle {Handle = handle, Offset = wW * 2 - wW1};
+                mS_loadedFonts[cacheKey] = fontHandle;
 
                 Logger.Error($"w {wW}");
             }
 
 
-            NativeMethods.evas_imaging_font_string_size_query(FontInfo.Handle, text, out width, out height);
-            width = width - FontInfo.Offset;
+            NativeMethods.evas_imaging_font_string_size_query(fontHandle.Handle, text, out width, out height);
+            width = width - fontHandle.Offset;
             // The reported height has the font size subtracted from it.
             height = height - fontSize;
         }

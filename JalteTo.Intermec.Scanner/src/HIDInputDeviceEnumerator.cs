@@ -26,10 +26,7 @@ namespace JalteTo.Intermec.Scanner
             {
                 try
                 {
-                    var newDevice = new HIDInputDevice()
-                    {
-
-                    };
+                    var newDevice = new HIDInputDevice();
 
                     // The uevent file has one KEY=VALUE pair per line. Lines other than HID_NAME
                     // and HID_ID are ignored. Replace removes the key wherever it appears in the

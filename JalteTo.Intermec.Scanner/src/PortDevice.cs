@@ -83,10 +83,10 @@ namespace JalteTo.Intermec.Scanner
             //  uint c_lflag;		/* local mode flags */
             //};
 
-            var stuctSize = 1024;
+            var structSize = 1024;
             // Allocates 1024 bytes, far more than the libc termios struct needs, so tcgetattr
             // cannot write past the buffer.
-            IntPtr termIos = Marshal.AllocHGlobal(stuctSize);
+            IntPtr termIos = Marshal.AllocHGlobal(structSize);
             if (tcgetattr(fd, termIos) != 0)
             {
                 Logger.Error($"can't get tty settings. {Marshal.GetLastWin32Error()}");
@@ -113,12 +113,12 @@ namespace JalteTo.Intermec.Scanner
                 return;
             }
 
-            Logger.Trace(string.Format("ICANON for device was disabled"));
+            Logger.Trace("ICANON for device was disabled");
         }
 
         private unsafe void ThreadProc()
         {
-            Logger.Trace(string.Format("thread started"));
+            Logger.Trace("thread started");
             byte[] arr = new byte[10];
             int fd = -1;
             try

@@ -22,7 +22,7 @@ namespace JalteTo.Logs
         /// Outputs receive messages in registration order. An output registered twice receives each
         /// message twice.
         /// </summary>
-        private static readonly List<ILogger> m_loggers = new List<ILogger>();
+        private static readonly List<ILogger> mS_loggers = new List<ILogger>();
 
         private class LogItem
         {
@@ -38,7 +38,7 @@ namespace JalteTo.Logs
 
         public static void RegisterLogger(ILogger logger)
         {
-            m_loggers.Add(logger);
+            mS_loggers.Add(logger);
         }
 
         /// <summary>
@@ -79,10 +79,8 @@ namespace JalteTo.Logs
             // then the timestamp with milliseconds, the tag and the text. An unnamed thread leaves
             // the name blank.
             String msg = String.Format("[Thr: {3} {4}] [{0}] {1} {2}", DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss:fff"), strMsgType, text, Thread.CurrentThread.ManagedThreadId, Thread.CurrentThread.Name);
-            foreach (ILogger t in m_loggers)
+            foreach (ILogger logger in mS_loggers)
             {
-                ILogger logger = t;
-
                 WaitCallback(new LogItem { Logger = logger, Message = msg, MessageType = messageType });
             }
         }

@@ -79,7 +79,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
                     continue;
                 }
                 // Bit 7 of the first status byte is the stable flag.
-                wi.StableState = GetBiteValue(bufStatus, 7) ? StableState.Stable : StableState.Unstable;
+                wi.StableState = GetBitValue(bufStatus, 7) ? StableState.Stable : StableState.Unstable;
                 // Weight is requested only when the scale reports stable; while unstable the last
                 // published value stays.
                 if (wi.StableState == StableState.Stable)
@@ -104,13 +104,13 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
                             // 125.0 kg.
                             decimal weight = BitConverter.ToInt16(bufSign, 0) & 0x7FFF;
                             if (bufStatus[1] == 0x04)
-                                weight *= (decimal)0.01;
+                                weight *= 0.01m;
                             else
-                                weight *= (decimal)0.1;
+                                weight *= 0.1m;
 
                             // Bit 15 of the weight word marks a negative value; the other 15
                             // bits hold the magnitude.
-                            if (GetBiteValue(bufSign, 15))
+                            if (GetBitValue(bufSign, 15))
                                 weight *= -1;
 
                             wi.Weight = weight;
@@ -208,20 +208,20 @@ namespace JalteTo.ScaleLib.ScalePlugins.A4D
         }
 
         /// <summary>
-        /// Returns bit intNumberBite counted from bit 0 of arrByte[0]; e.g. bit 15 is bit 7 of
+        /// Returns bit intNumberBit counted from bit 0 of arrByte[0]; e.g. bit 15 is bit 7 of
         /// arrByte[1].
         /// </summary>
-        private bool GetBiteValue(byte[] arrByte, int intNumberBite)
+        private bool GetBitValue(byte[] arrByte, int intNumberBit)
         {
             // Guards only numbers above the array's bit count; a number equal to Length*8 still
             // indexes past the end.
-            if ((arrByte.Length * 8) < intNumberBite)
+            if ((arrByte.Length * 8) < intNumberBit)
                 return false;
 
-            int intByte = intNumberBite / 8;
-            int intBite = intNumberBite % 8;
+            int intByte = intNumberBit / 8;
+            int intBit = intNumberBit % 8;
 
-            return ((arrByte[intByte] >> intBite & 1) == 1);
+            return ((arrByte[intByte] >> intBit & 1) == 1);
         }
 
         public Guid Id

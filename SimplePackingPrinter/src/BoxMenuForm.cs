@@ -46,13 +46,13 @@ namespace SimplePackingPrinter
         {
             const string title = "ОПЕРАТОР:";
             // Shows "Не выбран" while no operator is chosen.
-            var contName = m_project.SelectedOperator?["Name"].ToString() ?? "Не выбран";
+            var operatorName = m_project.SelectedOperator?["Name"].ToString() ?? "Не выбран";
             // Pads to a 27-character line so the name sits at the right edge. Example: the
             // 9-character title and a 10-character name get 8 spaces. A name over 18 characters
             // gets no padding.
-            var space = 27 - title.Length - contName.Length;
+            var space = 27 - title.Length - operatorName.Length;
             var s = new string(' ', space > 0 ? space : 0);
-            m_selectedOperatorButton.Text = $"{title}{s}{contName}";
+            m_selectedOperatorButton.Text = $"{title}{s}{operatorName}";
         }
 
         private void OnButtonSelectedTaraButton_Click(object sender, EventArgs args)

@@ -15,7 +15,7 @@ namespace SimplePackingPrinter
 
         private Button m_portionButton;
         private Button m_boxButton;
-        private Button m_containterButton;
+        private Button m_containerButton;
 
         public BoxTaraForm(Common.Project project)
         {
@@ -42,11 +42,11 @@ namespace SimplePackingPrinter
                     SelectTaraForm.GetUserSelectedTara(this, "ТАРА ДЛЯ ЯЩИКА", m_project.DataSet.Tables["Containers"].AsEnumerable().ToList(), m_project.SelectedBoxTara);
                 UpdateButton(m_boxButton, "ЯЩИК:", m_project.SelectedBoxTara?["Name"].ToString() ?? "По умолчанию");
             }
-            else if (sender == m_containterButton)
+            else if (sender == m_containerButton)
             {
                 m_project.SelectedContainerTara =
                     SelectTaraForm.GetUserSelectedTara(this, "ТАРА ДЛЯ ПАЛЛЕТА", m_project.DataSet.Tables["Containers"].AsEnumerable().ToList(), m_project.SelectedContainerTara);
-                UpdateButton(m_containterButton, "ПАЛЛЕТ:", m_project.SelectedContainerTara?["Name"].ToString() ?? "По умолчанию");
+                UpdateButton(m_containerButton, "ПАЛЛЕТ:", m_project.SelectedContainerTara?["Name"].ToString() ?? "По умолчанию");
             }
         }
 
@@ -78,9 +78,9 @@ namespace SimplePackingPrinter
                 // are enabled.
                 if (m_project.ProjectSettings.ContainerEnabled)
                 {
-                    m_containterButton = builder.AddButton(3, 1, 1);
-                    m_containterButton.Click += OnButton_Click;
-                    UpdateButton(m_containterButton, "ПАЛЛЕТ:", m_project.SelectedContainerTara?["Name"].ToString() ?? "По умолчанию");
+                    m_containerButton = builder.AddButton(3, 1, 1);
+                    m_containerButton.Click += OnButton_Click;
+                    UpdateButton(m_containerButton, "ПАЛЛЕТ:", m_project.SelectedContainerTara?["Name"].ToString() ?? "По умолчанию");
                 }
 
             }

@@ -19,7 +19,7 @@ namespace SimplePackingPrinter
             UpdatePrintOnScannerButton();
         }
 
-        private void OnPrinByStable_Click(object sender, EventArgs args)
+        private void OnPrintByStable_Click(object sender, EventArgs args)
         {
             Settings.Instance.PrintByStable = !Settings.Instance.PrintByStable;
             UpdatePrintByStableButton();
@@ -44,17 +44,14 @@ namespace SimplePackingPrinter
 
         private void UpdateMinStableWeightButton()
         {
-            var s1 = "Мин. вес:";
             // Formatted with the same FormatInfo the setting is parsed with, so the shown text
             // matches the stored text.
-            var s2 = Settings.Instance.MinStableWeight.ToString(NumericInputForm.FormatInfo);
-            m_minStableWeightButton.Text = Button.FormatButton(s1, s2);
+            m_minStableWeightButton.Text = Button.FormatButton("Мин. вес:", Settings.Instance.MinStableWeight.ToString(NumericInputForm.FormatInfo));
         }
 
         private void UpdatePrintOnScannerButton()
         {
-            var s1 = "Печать по сканеру:";
-            m_printOnScannerButton.Text = Button.FormatButton(s1, Settings.Instance.PrintOnScanner ? "ВКЛ." : "ВЫКЛ.");
+            m_printOnScannerButton.Text = Button.FormatButton("Печать по сканеру:", Settings.Instance.PrintOnScanner ? "ВКЛ." : "ВЫКЛ.");
         }
 
         /// <summary>
@@ -65,7 +62,7 @@ namespace SimplePackingPrinter
         {
             // Печать по стабилизации
             m_printByStableButton = builder.AddButton(1, 1, 1);
-            m_printByStableButton.Click += OnPrinByStable_Click;
+            m_printByStableButton.Click += OnPrintByStable_Click;
             UpdatePrintByStableButton();
             m_weightProcessorButton = builder.AddButton(2, 1, 1);
             m_weightProcessorButton.Click += WeightProcessorButtonOnClick;
@@ -82,10 +79,9 @@ namespace SimplePackingPrinter
 
         private void UpdateWeightProcessorButton()
         {
-            var s1 = "Реж. печати:";
             // Only two modes exist. Bizerba is shown as "Простой" and the other mode as "Проход
             // через 0".
-            m_weightProcessorButton.Text = Button.FormatButton(s1, Settings.Instance.WeightProcessor == Settings.WeightProcessors.Bizerba ? "Простой" : "Проход через 0");
+            m_weightProcessorButton.Text = Button.FormatButton("Реж. печати:", Settings.Instance.WeightProcessor == Settings.WeightProcessors.Bizerba ? "Простой" : "Проход через 0");
         }
 
         private void WeightProcessorButtonOnClick(object sender, EventArgs eventArgs)

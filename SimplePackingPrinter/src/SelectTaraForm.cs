@@ -15,26 +15,26 @@ namespace SimplePackingPrinter
 
 			public TaraListViewItem(System.Data.DataRow dataRow)
 			{
-				this.DataRow = dataRow;
+				DataRow = dataRow;
 			}
 
 			public override string ToString()
 			{
-				return (string)this.DataRow["Name"];
+				return (string)DataRow["Name"];
 			}
 		}
 
 		protected override bool OnEvent(JalteTo.Intermec.Gui.Events.IEvent evt)
 		{
-			ScannerEvent scannered = evt as ScannerEvent;
-			if (scannered != null)
+			ScannerEvent scannerEvent = evt as ScannerEvent;
+			if (scannerEvent != null)
 			{
 				// A match only moves the selection, and the form stays open. Scans are consumed
 				// whether or not they match.
-				SelectTaraForm.TaraListViewItem taraListViewItem = this.Items.OfType<SelectTaraForm.TaraListViewItem>().FirstOrDefault((SelectTaraForm.TaraListViewItem x) => x.DataRow["Identifier"].Equals(scannered.Data));
+				TaraListViewItem taraListViewItem = Items.OfType<TaraListViewItem>().FirstOrDefault(x => x.DataRow["Identifier"].Equals(scannerEvent.Data));
 				if (taraListViewItem != null)
 				{
-					this.SelectedObject = taraListViewItem;
+					SelectedObject = taraListViewItem;
 				}
 				return true;
 			}
@@ -47,15 +47,15 @@ namespace SimplePackingPrinter
 
 		public static System.Data.DataRow GetUserSelectedTara(ICanvasProvider owner, string caption, List<System.Data.DataRow> collection, System.Data.DataRow selected)
 		{
-			List<SelectTaraForm.TaraListViewItem> li = collection.Select((System.Data.DataRow x) => new SelectTaraForm.TaraListViewItem(x)).ToList<SelectTaraForm.TaraListViewItem>();
+			List<TaraListViewItem> taraItems = collection.Select(x => new TaraListViewItem(x)).ToList();
 			int selectedObjectIdx = -1;
 			if (selected != null)
 			{
 				// Matches by row reference, so selected must come from the same table as
 				// collection.
-				selectedObjectIdx = li.IndexOf(li.FirstOrDefault((SelectTaraForm.TaraListViewItem x) => x.DataRow == selected));
+				selectedObjectIdx = taraItems.IndexOf(taraItems.FirstOrDefault(x => x.DataRow == selected));
 			}
-			List<object> list = li.Cast<object>().ToList<object>();
+			List<object> list = taraItems.Cast<object>().ToList();
 			// Row 0 is a plain string meaning default tara, and every tara row shifts down by one.
 			// Example: the tara at index 2 is shown at 3. When nothing matches, the default row is
 			// selected.
@@ -68,14 +68,14 @@ namespace SimplePackingPrinter
 			{
 				selectedObjectIdx = 0;
 			}
-			object obj = ListViewForm.Show(owner, new SelectTaraForm(caption, list, selectedObjectIdx));
+			object obj = Show(owner, new SelectTaraForm(caption, list, selectedObjectIdx));
 			owner.Update();
 			// The default row comes back as a string and maps to null.
 			if (obj is string)
 			{
 				return null;
 			}
-			SelectTaraForm.TaraListViewItem taraListViewItem = (SelectTaraForm.TaraListViewItem)obj;
+			TaraListViewItem taraListViewItem = (TaraListViewItem)obj;
 			return (taraListViewItem != null) ? taraListViewItem.DataRow : null;
 		}
 	}

@@ -52,7 +52,7 @@ namespace SimplePackingPrinter
                 // are accepted, so whitespace or group separators make the parse fail.
                 if (!decimal.TryParse(Instance[MinStableWeightName] ?? "0.0", NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign,
                             NumericInputForm.FormatInfo, out val))
-                    val = new decimal(0, 0, 0, false, 1);
+                    val = 0.0m;
                 return val;
             }
             set
@@ -201,7 +201,7 @@ namespace SimplePackingPrinter
             }
             catch (Exception ex)
             {
-                JalteTo.Logs.Logger.Error(ex);
+                Logger.Error(ex);
             }
         }
     }

@@ -18,7 +18,7 @@ namespace Tests.Printer
         public ProjectAndEngineTests()
         {
             Environment.SetEnvironmentVariable("PRINTER_OUTPUT", m_output);
-            Engine.Instance.ClearCashe();
+            Engine.Instance.ClearCache();
             Engine.Instance.DemoMode = true;
         }
 

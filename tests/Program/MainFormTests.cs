@@ -50,7 +50,7 @@ namespace Tests.Program
             settings.PrintOnScanner = true;
             TestProject.Write();
             var project = ProjectLoader.LoadProject((progress, text) => { });
-            Engine.Instance.ClearCashe();
+            Engine.Instance.ClearCache();
 
             Run(() => new MainForm(project), form =>
             {

@@ -25,12 +25,12 @@ namespace SimplePackingPrinter.Data
         /// </summary>
         static ProjectLoader()
         {
-            var libHanlde = dlopen("/system/usr/lib/libimage.so.0.0.0", RTLD_NOW);
-            if (libHanlde != IntPtr.Zero)
+            var libHandle = dlopen("/system/usr/lib/libimage.so.0.0.0", RTLD_NOW);
+            if (libHandle != IntPtr.Zero)
             {
                 JalteTo.Logs.Logger.Trace("libimage.so loaded");
 
-                var funcAddress = dlsym(libHanlde, "imgInstallImage");
+                var funcAddress = dlsym(libHandle, "imgInstallImage");
                 if (funcAddress != IntPtr.Zero)
                 {
                     InstallImage = (imgInstallImageDelegate)Marshal

@@ -69,18 +69,18 @@ namespace SimplePackingPrinter.Model
             if (sourceProp == null) throw new MissingMemberException(
                 string.Format("Can't find property {0} in source object (type {1})", sourceName, source.GetType()));
 
-            var targetPorp = target.GetType()
+            var targetProp = target.GetType()
                 .GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .FirstOrDefault(p => p.Name == targetName);
-            if (targetPorp == null) throw new MissingMemberException(
+            if (targetProp == null) throw new MissingMemberException(
                 string.Format("Can't find property {0} in target object (type {1})", targetName, target.GetType()));
 
             // Without a converter the two property types must be exactly the same; an assignable
             // subtype is rejected.
-            if (sourceProp.PropertyType != targetPorp.PropertyType) throw new ArgumentException(
-                string.Format("source property ({0}) has different type with target property ({1})", sourceProp.PropertyType, targetPorp.PropertyType));
+            if (sourceProp.PropertyType != targetProp.PropertyType) throw new ArgumentException(
+                string.Format("source property ({0}) has different type with target property ({1})", sourceProp.PropertyType, targetProp.PropertyType));
 
-            var pb = new PropertyBinding() { m_sourceObj = source, m_targetObj = target, m_sourceProp = sourceProp, m_targetProp = targetPorp };
+            var pb = new PropertyBinding() { m_sourceObj = source, m_targetObj = target, m_sourceProp = sourceProp, m_targetProp = targetProp };
 
             // A source that does not raise change events is still bound, but only Refresh()
             // updates the target.
@@ -111,23 +111,23 @@ namespace SimplePackingPrinter.Model
             if (sourceProp == null) throw new MissingMemberException(
                 string.Format("Can't find property {0} in source object (type {1})", sourceName, source.GetType()));
 
-            var targetPorp = target.GetType()
+            var targetProp = target.GetType()
                 .GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .FirstOrDefault(p => p.Name == targetName);
-            if (targetPorp == null) throw new MissingMemberException(
+            if (targetProp == null) throw new MissingMemberException(
                 string.Format("Can't find property {0} in target object (type {1})", targetName, target.GetType()));
 
             // The converter, one for the source type, is asked to convert to the target type, as
             // Refresh does, before the binding is made. A null converter throws here.
-            if (!typeConverter.CanConvertTo(targetPorp.PropertyType)) throw new ArgumentException(
-                string.Format("typeConverter can't convert source property ({0}) to type property ({1})", sourceProp.PropertyType, targetPorp.PropertyType));
+            if (!typeConverter.CanConvertTo(targetProp.PropertyType)) throw new ArgumentException(
+                string.Format("typeConverter can't convert source property ({0}) to type property ({1})", sourceProp.PropertyType, targetProp.PropertyType));
 
             var pb = new PropertyBinding()
             {
                 m_sourceObj = source,
                 m_targetObj = target,
                 m_sourceProp = sourceProp,
-                m_targetProp = targetPorp,
+                m_targetProp = targetProp,
                 m_typeConverter = typeConverter
             };
 

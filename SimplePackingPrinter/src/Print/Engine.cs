@@ -1,4 +1,4 @@
-  using System;
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -27,11 +27,11 @@ namespace SimplePackingPrinter.Print
         private static imgInstallImageDelegate InstallImage;
         
         private readonly Intermec.Printer.PrintControl m_printControl;
-        private readonly Dictionary<LabelTemplate, CasheItem> m_cashe = new Dictionary<LabelTemplate, CasheItem>();
+        private readonly Dictionary<LabelTemplate, CacheItem> m_cache = new Dictionary<LabelTemplate, CacheItem>();
         private Intermec.Printer.Drawing m_lastPrinted;
         public bool DemoMode { get; set; }
         private int m_cacheIdx;
-        const string m_cacheDir = "/home/user/.sp/cache";
+        const string CacheDir = "/home/user/.sp/cache";
         private Engine()
         {
             Logger.Trace("Engine.ctor begin");
@@ -45,10 +45,10 @@ namespace SimplePackingPrinter.Print
             {
                 Logger.Trace("libimage.so loaded");
                 // The library stays loaded, since InstallImage keeps a pointer into it.
-                IntPtr add = dlsym(handle, "imgInstallImage");
-                if (add != IntPtr.Zero)
+                IntPtr funcAddress = dlsym(handle, "imgInstallImage");
+                if (funcAddress != IntPtr.Zero)
                 {
-                    InstallImage = (imgInstallImageDelegate)Marshal.GetDelegateForFunctionPointer(add, typeof(imgInstallImageDelegate));
+                    InstallImage = (imgInstallImageDelegate)Marshal.GetDelegateForFunctionPointer(funcAddress, typeof(imgInstallImageDelegate));
                     Logger.Trace("imgInstallImage initialized");
                 }
                 else Logger.Error("Can't find imgInstallImage in libimage.so");
@@ -59,7 +59,7 @@ namespace SimplePackingPrinter.Print
             // created.
             try { m_printControl.GetLabelTaken(); } catch (Exception e) { Logger.Error(e); }
 
-            var cacheDir = new DirectoryInfo(m_cacheDir);
+            var cacheDir = new DirectoryInfo(CacheDir);
             // Deleting the directory removes it, and this branch does not create it again;
             // CacheTextBoxField creates it when it is missing.
             if (cacheDir.Exists)
@@ -86,9 +86,9 @@ namespace SimplePackingPrinter.Print
         #region IDisposable
         public void Dispose()
         {
-            // clear cashe
-            m_cashe.Values.Select(x => x.DrawingObj).ToList().ForEach(x => x.Dispose());
-            m_cashe.Clear();           
+            // clear cache
+            m_cache.Values.Select(x => x.DrawingObj).ToList().ForEach(x => x.Dispose());
+            m_cache.Clear();           
             m_printControl.Dispose();
         }
         #endregion IDisposable
@@ -189,7 +189,7 @@ namespace SimplePackingPrinter.Print
                     // size, then its real position is restored and used for the image.
                     textBox.Point = new Intermec.Printer.Point(0, 0);
                     dr.DrawingObjects.Add(textBox);
-                    var cacheDir = new System.IO.DirectoryInfo("/home/user/.sp/cache/");
+                    var cacheDir = new System.IO.DirectoryInfo(CacheDir);
                     if (!cacheDir.Exists) cacheDir.Create();
                     // File names are 1.png, 2.png, and so on from a counter that lives for the
                     // whole process; the constructor empties the directory, so new names do not
@@ -209,10 +209,10 @@ namespace SimplePackingPrinter.Print
         }
         void PrintInternal(LabelTemplate labelTemplate, int repeats)
         {
-            // check first (cashe)
-            if (!m_cashe.ContainsKey(labelTemplate)) Cashe(labelTemplate);
-            var cacheItem = m_cashe[labelTemplate];
-            // replace dynamic fields from cashed labels
+            // check first (cache)
+            if (!m_cache.ContainsKey(labelTemplate)) Cache(labelTemplate);
+            var cacheItem = m_cache[labelTemplate];
+            // replace dynamic fields from cached labels
             foreach (var dfield in labelTemplate.Items.OfType<DynamicLabelItem>())
             {
                 if (cacheItem.Items.ContainsKey(dfield))
@@ -295,19 +295,19 @@ namespace SimplePackingPrinter.Print
             // запустить на печать (кешированный drawing)
             PrintInternal(labelTemplate, repeats);
             int t1 = Environment.TickCount;
-            Logger.Trace(string.Format("Printed in {0} sec", (double)(t1 - t0) * 0.001));
+            Logger.Trace(string.Format("Printed in {0} sec", (t1 - t0) * 0.001));
         }
         /// <summary>
-        /// Clear rendered label cashe
+        /// Clear rendered label cache
         /// </summary>
-        public void ClearCashe()
+        public void ClearCache()
         {
-            m_cashe.Values.ToList().ForEach(x => 
+            m_cache.Values.ToList().ForEach(x => 
             {
                 x.DrawingObj.Clear();
                 x.DrawingObj.Dispose();
             });
-            m_cashe.Clear();
+            m_cache.Clear();
             m_lastPrinted = null;
         }
         public void ClearDrawing()
@@ -316,7 +316,7 @@ namespace SimplePackingPrinter.Print
         }
         public void RepeatLast()
         {
-            // Does nothing until a label has been printed, or after ClearCashe or ClearDrawing.
+            // Does nothing until a label has been printed, or after ClearCache or ClearDrawing.
             if (m_lastPrinted == null) return;
             var status = m_printControl.PrintFeed(m_lastPrinted, 1);
             switch (status)
@@ -331,18 +331,18 @@ namespace SimplePackingPrinter.Print
         #endregion IPrintEngine
 
         /// <summary>
-        /// Cashe label
+        /// Cache label
         /// </summary>
         /// <param name="labelTemplate">Label template</param>
-        void Cashe(LabelTemplate labelTemplate)
+        void Cache(LabelTemplate labelTemplate)
         {
             using (var waitDrawing = new Drawing())
             {
                 waitDrawing.PartialRendering = true;
                 var printDrawing = new Drawing();
                 printDrawing.PartialRendering = true;
-                var cashedDrawing = new CasheItem();
-                cashedDrawing.DrawingObj = printDrawing;
+                var cachedDrawing = new CacheItem();
+                cachedDrawing.DrawingObj = printDrawing;
                 // fill cache drawing
                 foreach (var labelItem in labelTemplate.Items)
                 {
@@ -468,13 +468,13 @@ namespace SimplePackingPrinter.Print
                         // Items is keyed by the template's LabelItem, so PrintInternal can find a
                         // drawing by the same dynamic item. A template holding the same item twice
                         // would make Add throw.
-                        cashedDrawing.Items.Add(labelItem, new Tuple<Base, Image>(drawingItem, null));
+                        cachedDrawing.Items.Add(labelItem, new Tuple<Base, Image>(drawingItem, null));
                         printDrawing.AddObject(drawingItem);
                     }
                 }
                 // The cache is keyed by template reference; a changed template keeps its old
-                // drawing until ClearCashe is called.
-                m_cashe.Add(labelTemplate, cashedDrawing);
+                // drawing until ClearCache is called.
+                m_cache.Add(labelTemplate, cachedDrawing);
             }
         }
 
@@ -489,7 +489,7 @@ namespace SimplePackingPrinter.Print
             }
         }
 
-        // cashe
+        // cache
         class Tuple<T, T1>
         {
             public T Item1 { get; set; }
@@ -498,7 +498,7 @@ namespace SimplePackingPrinter.Print
             public Tuple(T t, T1 t1) { Item1 = t; Item2 = t1; }
         }
 
-        class CasheItem
+        class CacheItem
         {
             public readonly Dictionary<LabelItem, Tuple<Base, Image>> Items = new Dictionary<LabelItem, Tuple<Base, Image>>();
             public Intermec.Printer.Drawing DrawingObj;

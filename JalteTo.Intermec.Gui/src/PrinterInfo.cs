@@ -57,11 +57,11 @@ namespace JalteTo.Intermec.Gui
             var parts = firmware.Split('.');
             if (parts.Length != 3)
                 return false;
-            var pf1 = parts[0];
-            if (pf1.Length < 1)
+            var firstPart = parts[0];
+            if (firstPart.Length < 1)
                 return false;
             int major;
-            if (!int.TryParse(pf1.Substring(1), out major))
+            if (!int.TryParse(firstPart.Substring(1), out major))
                 return false;
             int minor;
             if (!int.TryParse(parts[1], out minor))

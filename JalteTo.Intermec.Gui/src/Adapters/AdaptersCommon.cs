@@ -67,9 +67,9 @@ namespace JalteTo.Intermec.Gui.Adapters
             
             // The first column of a ps row is the pid; if it does not parse, the process counts as
             // not running.
-            var substr = fpRow.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var columns = fpRow.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-            fpIsRunning = Int32.TryParse(substr[0], out pid);
+            fpIsRunning = Int32.TryParse(columns[0], out pid);
             return pid;
         }
 
@@ -81,15 +81,15 @@ namespace JalteTo.Intermec.Gui.Adapters
         {
             // The kill command is sent to the fingerprint interpreter itself over its network port
             // 9100, so it runs its own termination.
-            var sString = $"RUN \"kill -15 {pid}\"\r\n";
-            var dString = Encoding.ASCII.GetBytes(sString);
+            var command = $"RUN \"kill -15 {pid}\"\r\n";
+            var commandBytes = Encoding.ASCII.GetBytes(command);
                  
             using (var tcpClient = new TcpClient("localhost", 9100))
             using (var networkStream = tcpClient.GetStream())
             {
                 Logger.Trace("Connected to Fingerprint via net1 (localhost:9100)");
 
-                networkStream.Write(dString, 0, dString.Length);
+                networkStream.Write(commandBytes, 0, commandBytes.Length);
                 networkStream.Flush();
 
                 Logger.Trace("Kill command sent");

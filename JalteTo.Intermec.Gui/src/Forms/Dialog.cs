@@ -142,10 +142,10 @@ namespace JalteTo.Intermec.Gui.Forms
 
                 while (linesStack.Count > 0)
                 {
-                    string text2 = linesStack.Peek();
+                    string lineText = linesStack.Peek();
                     int width;
                     int height;
-                    TextSizeHint.GetHint(TextBlock.DefaultFontName, fontSize, text2, out width, out height);
+                    TextSizeHint.GetHint(TextBlock.DefaultFontName, fontSize, lineText, out width, out height);
                     currentDialogHeight += height;
                     // Height is added before the check, so a line that would overflow is not added
                     // and the loop moves to the next font size.
@@ -158,7 +158,7 @@ namespace JalteTo.Intermec.Gui.Forms
                     // that space goes back on the stack as the next line.
                     if (width > dialogMaxWidth)
                     {
-                        var startIdx = text2.Length - 1;
+                        var startIdx = lineText.Length - 1;
                         var idx = -1;
 
                         string currentText = string.Empty;
@@ -167,14 +167,14 @@ namespace JalteTo.Intermec.Gui.Forms
 
                         while (currentWidth > dialogMaxWidth)
                         {
-                            idx = text2.LastIndexOf(' ', startIdx);
+                            idx = lineText.LastIndexOf(' ', startIdx);
                             if (idx == -1)
                             {
                                 // No space left to break at: the line is cut by characters below.
                                 break;
                             }
 
-                            currentText = text2.Substring(0, idx);
+                            currentText = lineText.Substring(0, idx);
                             TextSizeHint.GetHint(TextBlock.DefaultFontName, fontSize, currentText, out currentWidth,
                                 out currentHeight);
 
@@ -183,7 +183,7 @@ namespace JalteTo.Intermec.Gui.Forms
 
                         if (idx != -1)
                         {
-                            var newText = text2.Substring(idx + 1);
+                            var newText = lineText.Substring(idx + 1);
                             linesStack.Pop();
                             linesStack.Push(newText);
                         }
@@ -192,15 +192,15 @@ namespace JalteTo.Intermec.Gui.Forms
                             // With no space that brings it within the width, the line is cut at
                             // its longest start that fits (one character at least), and the rest
                             // goes back on the stack.
-                            var length = text2.Length;
+                            var length = lineText.Length;
                             do
                             {
-                                currentText = text2.Substring(0, --length);
+                                currentText = lineText.Substring(0, --length);
                                 TextSizeHint.GetHint(TextBlock.DefaultFontName, fontSize, currentText, out currentWidth,
                                     out currentHeight);
                             } while (currentWidth > dialogMaxWidth && length > 1);
                             linesStack.Pop();
-                            linesStack.Push(text2.Substring(length));
+                            linesStack.Push(lineText.Substring(length));
                         }
 
                         fitInfo.LineItems.Add(new LineItem()
@@ -214,7 +214,7 @@ namespace JalteTo.Intermec.Gui.Forms
                         linesStack.Pop();
                         fitInfo.LineItems.Add(new LineItem()
                         {
-                            Text = text2,
+                            Text = lineText,
                             Size = new Size(width, height)
                         });
                     }

@@ -103,15 +103,15 @@ namespace JalteTo.ScaleLib.ScalePlugins.CI
                 string nWeight = nStr.Substring(9, 8).Replace(" ", string.Empty);
                 var nNumberFormatInfo = new NumberFormatInfo { NumberDecimalSeparator = "." };
                 
-                decimal nD;
-                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, nNumberFormatInfo, out nD)) {
+                decimal nWeightValue;
+                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, nNumberFormatInfo, out nWeightValue)) {
                     lock (m_sync) {
                         m_weightInfo = null;
                     }
                     continue;
                 }
                 
-                nInfo.Weight = nD;
+                nInfo.Weight = nWeightValue;
                 
                 switch (nStr.Substring(18, 2).Trim())
                 {

@@ -122,8 +122,8 @@ namespace JalteTo.ScaleLib.ScalePlugins.DBH
                 var nNumberFormatInfo = new NumberFormatInfo ();
                 nNumberFormatInfo.NumberDecimalSeparator = ".";
                 
-                decimal nD;
-                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint, nNumberFormatInfo, out nD)) {
+                decimal nWeightValue;
+                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint, nNumberFormatInfo, out nWeightValue)) {
                     lock (m_sync) {
                         m_weightInfo = null;
                     }
@@ -132,9 +132,9 @@ namespace JalteTo.ScaleLib.ScalePlugins.DBH
 
                 // The sign is a separate column because the parse does not accept a sign.
                 if (nStr[3] == '-') {
-                    nD *= -1;
+                    nWeightValue *= -1;
                 }
-                nInfo.Weight = nD;
+                nInfo.Weight = nWeightValue;
                 
                 // Lower-cased so "G", "GR", "Kg" etc. match; both "g" and "gr" mean grams.
                 switch (nStr.Substring(10, 2).Trim().ToLower())

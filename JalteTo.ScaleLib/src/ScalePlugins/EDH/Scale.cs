@@ -110,15 +110,15 @@ namespace JalteTo.ScaleLib.ScalePlugins.EDH
                 // An explicit '.' separator keeps parsing independent of the machine culture.
                 var nNumberFormatInfo = new NumberFormatInfo { NumberDecimalSeparator = "." };
                 
-                decimal nD;
-                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, nNumberFormatInfo, out nD)) {
+                decimal nWeightValue;
+                if (!decimal.TryParse(nWeight, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, nNumberFormatInfo, out nWeightValue)) {
                     lock (m_sync) {
                         m_weightInfo = null;
                     }
                     continue;
                 }
                 
-                nInfo.Weight = nD;
+                nInfo.Weight = nWeightValue;
                 
                 switch (nStr.Substring(14, 4).Trim())
                 {

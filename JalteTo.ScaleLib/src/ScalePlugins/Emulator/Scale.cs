@@ -48,7 +48,7 @@ namespace JalteTo.ScaleLib.ScalePlugins.Emulator
 
         public Guid Id
         {
-            get { return new Guid("{b24f5945-4511-485a-b853-e722d38f1252}"); }
+            get { return EmulatorId; }
         }
 
         /// <summary>

@@ -395,9 +395,9 @@ namespace JalteTo.Intermec.Gui.Forms
                 });
 
             var viewportHeight = m_canvas.Height - m_headerRect.Height;
-            // Rounded down so only fully shown rows count, e.g. a 286-pixel viewport gives
-            // floor(7.15) = 7 rows.
-            m_viewportCapacity = (int)Math.Floor((viewportHeight / (float) ListViewFormItemHeight));
+            // Whole rows only, so a partly shown row does not count, e.g. a 286-pixel viewport gives
+            // 7 rows.
+            m_viewportCapacity = viewportHeight / ListViewFormItemHeight;
 
             m_visibleItems = new List<ListViewFormItem>(m_viewportCapacity);
 
